@@ -1077,7 +1077,7 @@ namespace RegeditSharp.Models
                 {
                     // Each label is compared with its own culture's rules, ignoring case, so the
                     // check works whatever the current UI culture is.
-                    if (item.Key.CompareInfo.Compare(item.Value, pName, CompareOptions.IgnoreCase) == 0)
+                    if (item.Key.CompareInfo.Compare(item.Value, pName.ToString(), CompareOptions.IgnoreCase) == 0)
                     {
                         return true;
                     }

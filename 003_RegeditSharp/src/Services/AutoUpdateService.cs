@@ -31,7 +31,7 @@ public class AutoUpdateService
         {
             using (HttpClientHandler vHttpClientHandler = new ())
             {
-                vHttpClientHandler.AutomaticDecompression = DecompressionMethods.All;
+                vHttpClientHandler.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                 using (HttpClient vHttpClient = new HttpClient(vHttpClientHandler))
                 {
                     List<OneAutoUpdate> vResp = await vHttpClient.GetFromJsonAsync<List<OneAutoUpdate>>(AddVersionToUrl(URL_DEF));
@@ -81,7 +81,7 @@ public class AutoUpdateService
         {
             using (HttpClientHandler vHttpClientHandler = new ())
             {
-                vHttpClientHandler.AutomaticDecompression = DecompressionMethods.All;
+                vHttpClientHandler.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                 vHttpClientHandler.Proxy = WebRequest.GetSystemWebProxy();
                 using (HttpClient vHttpClient = new HttpClient(vHttpClientHandler))
                 {

@@ -1,0 +1,274 @@
+using Microsoft.Win32;
+using Microsoft.Win32.SafeHandles;
+using System.Runtime.InteropServices;
+using System.Security.AccessControl;
+
+namespace RegeditSharp.Models;
+
+/// <summary>
+/// Wraps a RegistryKey with the registry kinds Windows knows (RegistryValueKindEx) and handles
+/// that can be kept in tree nodes. Where the runtime has no native handle (Mono throws
+/// NotImplementedException), Handle hands out an id from a table of open keys and FromHandle
+/// resolves it.
+/// </summary>
+public class RegistryKeyEx : IDisposable
+{
+    private static readonly Dictionary<IntPtr, RegistryKey> s_OpenKeys = new();
+    private static long s_LastHandle = 0x10000;
+
+    private readonly RegistryKey _Key;
+    private IntPtr _HandleId;
+    // A key resolved from the table is shared by every node and caller holding its handle.
+    private bool _IsShared;
+
+    public RegistryKeyEx(RegistryKey key)
+    {
+        _Key = key;
+    }
+
+    public static RegistryKey CurrentUser => Registry.CurrentUser;
+
+    public bool IsForcedRootValue { get; set; }
+
+    public bool IsRootValue => IsForcedRootValue || Name.IndexOf('\\') < 0;
+
+    public bool IsPerformanceData => Name.StartsWith(RegistryItemKey.CST_PerformanceData, StringComparison.OrdinalIgnoreCase);
+
+    public string Name => _Key.Name;
+
+    public int SubKeyCount => _Key.SubKeyCount;
+
+    public SafeRegistryHandle Handle
+    {
+        get
+        {
+            try
+            {
+                return _Key.Handle;
+            }
+            catch (NotImplementedException)
+            {
+                lock (s_OpenKeys)
+                {
+                    if (_HandleId == IntPtr.Zero)
+                    {
+                        // Windows hands out handles that allow writing wherever the user may;
+                        // the table keeps its own key, opened for writing, alive like an HKEY.
+                        _HandleId = new IntPtr(s_LastHandle += 4);
+                        s_OpenKeys[_HandleId] = RegistryItemKey.GetRegistryKey(Name, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl)?._Key ?? _Key;
+                    }
+                }
+                return new SafeRegistryHandle(_HandleId, false);
+            }
+        }
+    }
+
+    public static RegistryKeyEx FromHandle(SafeRegistryHandle handle)
+    {
+        lock (s_OpenKeys)
+        {
+            if (s_OpenKeys.TryGetValue(handle.DangerousGetHandle(), out var key))
+            {
+                return new RegistryKeyEx(key) { _IsShared = true };
+            }
+        }
+        return new RegistryKeyEx(RegistryKey.FromHandle(handle));
+    }
+
+    public static RegistryKeyEx OpenRemoteBaseKey(RegistryHive hKey, string machineName)
+    {
+        return new RegistryKeyEx(RegistryKey.OpenRemoteBaseKey(hKey, machineName));
+    }
+
+    private static RegistryKeyEx? Wrap(RegistryKey? key) => key is null ? null : new RegistryKeyEx(key);
+
+    public RegistryKeyEx? OpenSubKey(string name) => Wrap(_Key.OpenSubKey(name));
+
+    public RegistryKeyEx? OpenSubKey(string name, bool writable) => Wrap(_Key.OpenSubKey(name, writable));
+
+    public RegistryKeyEx? OpenSubKey(string name, RegistryKeyPermissionCheck permissionCheck, RegistryRights rights) => Wrap(_Key.OpenSubKey(name, permissionCheck, rights));
+
+    public RegistryKeyEx? OpenSubKey(ReadOnlySpan<char> name, RegistryKeyPermissionCheck permissionCheck, RegistryRights rights) => OpenSubKey(name.ToString(), permissionCheck, rights);
+
+    public RegistryKeyEx? CreateSubKey(string name) => Wrap(_Key.CreateSubKey(name));
+
+    public RegistryKeyEx? CreateSubKey(string name, bool writable) => Wrap(_Key.CreateSubKey(name, writable));
+
+    public RegistryKeyEx? CreateSubKey(string name, RegistryKeyPermissionCheck permissionCheck) => Wrap(_Key.CreateSubKey(name, permissionCheck));
+
+    public void DeleteSubKeyTree(string name, bool throwOnMissingSubKey) => _Key.DeleteSubKeyTree(name, throwOnMissingSubKey);
+
+    public void DeleteValue(string? name) => _Key.DeleteValue(name);
+
+    public void DeleteValue(string? name, bool throwOnMissingValue) => _Key.DeleteValue(name, throwOnMissingValue);
+
+    public RegistrySecurity GetAccessControl() => _Key.GetAccessControl();
+
+    public void SetAccessControl(RegistrySecurity registrySecurity) => _Key.SetAccessControl(registrySecurity);
+
+    public string[] GetSubKeyNames() => _Key.GetSubKeyNames();
+
+    public IEnumerable<string> GetSubKeyNamesEnumerable() => _Key.GetSubKeyNames();
+
+    public KeyNameDate[] GetSubKeyNamesPlusDate()
+    {
+        return GetSubKeyNames().Select(name =>
+        {
+            using var subKey = OpenSubKey(name);
+            return new KeyNameDate(name, subKey?.GetLastWriteTime());
+        }).ToArray();
+    }
+
+    public string[] GetValueNames() => _Key.GetValueNames();
+
+    public IEnumerable<string> GetValueNamesEnumerable() => _Key.GetValueNames();
+
+    /// <summary>
+    /// Each value's name, kind and data size in bytes as Windows counts it (strings with their
+    /// UTF-16 terminators).
+    /// </summary>
+    public ValueNameKindLength[] GetValueNamesKindLength()
+    {
+        return GetValueNames().Select(name =>
+        {
+            var kind = GetValueKind(name, RegistryValueKindEx.Unknown);
+            object? value = _Key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            int length = value switch
+            {
+                string text => (text.Length + 1) * 2,
+                string[] lines => lines.Sum(a => (a.Length + 1) * 2) + 2,
+                byte[] data => data.Length,
+                long => 8,
+                int => 4,
+                _ => 0
+            };
+            return new ValueNameKindLength(name, (int)kind, length);
+        }).ToArray();
+    }
+
+    public object? GetValue(string? name) => _Key.GetValue(name);
+
+    public object? GetValue(string? name, object? defaultValue, RegistryValueOptions options) => _Key.GetValue(name, defaultValue, options);
+
+    /// <summary>
+    /// Reads the data as stored, without expanding environment names. With bThrowOnError a
+    /// value that cannot be read throws; otherwise it gives null.
+    /// </summary>
+    public object? GetValue(string? name, bool bThrowOnError) => GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames, bThrowOnError);
+
+    public object? GetValue(string? name, object? defaultValue, RegistryValueOptions options, bool bThrowOnError)
+    {
+        try
+        {
+            return _Key.GetValue(name, defaultValue, options);
+        }
+        catch (Exception) when (!bThrowOnError)
+        {
+            return defaultValue;
+        }
+    }
+
+    public RegistryValueKindEx GetValueKind(string? name)
+    {
+        var kind = _Key.GetValueKind(name);
+        // The runtime names kinds it does not know "Unknown"; Windows itself tells which REG_* kind
+        // the value holds.
+        if (kind == RegistryValueKind.Unknown && RegistryItemKey.RegQueryValueEx(this, name, out var nativeKind, out _, true) == 0)
+        {
+            return nativeKind;
+        }
+        return kind == RegistryValueKind.None ? RegistryValueKindEx.None : (RegistryValueKindEx)kind;
+    }
+
+    public RegistryValueKindEx GetValueKind(string? name, RegistryValueKindEx defaultKind)
+    {
+        try
+        {
+            return GetValueKind(name);
+        }
+        catch (Exception)
+        {
+            return defaultKind;
+        }
+    }
+
+    public void SetValue(string? name, object? value, RegistryValueKindEx kind)
+    {
+        switch (kind)
+        {
+            case RegistryValueKindEx.String:
+            case RegistryValueKindEx.ExpandString:
+            case RegistryValueKindEx.Binary:
+            case RegistryValueKindEx.DWord:
+            case RegistryValueKindEx.MultiString:
+            case RegistryValueKindEx.QWord:
+                _Key.SetValue(name, value, (RegistryValueKind)kind);
+                break;
+            default:
+                // Kinds the runtime cannot write go to Windows as raw bytes.
+                byte[] data = value as byte[] ?? [];
+                RegistryItemKey.RegSetValueEx(this, name, kind, data, data.Length, true);
+                break;
+        }
+    }
+
+    [DllImport("advapi32.dll", CharSet = CharSet.Unicode, EntryPoint = "RegQueryInfoKeyW")]
+    private static extern int RegQueryInfoKey(SafeRegistryHandle hKey, IntPtr lpClass, IntPtr lpcchClass, IntPtr lpReserved,
+        IntPtr lpcSubKeys, IntPtr lpcbMaxSubKeyLen, IntPtr lpcbMaxClassLen, IntPtr lpcValues, IntPtr lpcbMaxValueNameLen,
+        IntPtr lpcbMaxValueLen, IntPtr lpcbSecurityDescriptor, out long lpftLastWriteTime);
+
+    /// <summary>
+    /// The key's last write time, or null where it cannot be read.
+    /// </summary>
+    public DateTime? GetLastWriteTime()
+    {
+        try
+        {
+            if (RegQueryInfoKey(Handle, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero,
+                IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, out long fileTime) == 0)
+            {
+                return DateTime.FromFileTime(fileTime);
+            }
+        }
+        catch (Exception) { }
+        return null;
+    }
+
+    public void Dispose()
+    {
+        if (!_IsShared)
+        {
+            _Key.Dispose();
+        }
+    }
+
+    public class KeyNameDate
+    {
+        public KeyNameDate(string keyName) : this(keyName, null)
+        {
+        }
+
+        public KeyNameDate(string keyName, DateTime? date)
+        {
+            KeyName = keyName;
+            Date = date;
+        }
+
+        public string KeyName { get; set; }
+        public DateTime? Date { get; set; }
+    }
+
+    public class ValueNameKindLength
+    {
+        public ValueNameKindLength(string name, int kind, int length)
+        {
+            Name = name;
+            Kind = (RegistryValueKindEx)kind;
+            Length = length;
+        }
+
+        public string Name { get; set; }
+        public RegistryValueKindEx Kind { get; set; }
+        public int Length { get; set; }
+    }
+}

@@ -1,0 +1,60 @@
+using System.Threading;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RegeditSharp.Tests;
+
+/// <summary>
+/// Every test runs on the scratch registry that scratch.runsettings names (HOME and
+/// MONO_REGISTRY_PATH); it is emptied before Mono's registry is first used.
+/// </summary>
+public abstract class ScratchTest
+{
+    public static readonly string Folder = EmptyScratchFolder();
+
+    private static string EmptyScratchFolder()
+    {
+        string folder = Path.GetDirectoryName(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") ?? "");
+        Assert.True(Path.GetFileName(folder) == "regeditsharp-tests" && Environment.GetEnvironmentVariable("HOME")?.StartsWith(folder) == true,
+            "run the tests with scratch.runsettings");
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        Directory.CreateDirectory(Environment.GetEnvironmentVariable("HOME"));
+        return folder;
+    }
+
+    protected ScratchTest()
+    {
+        Assert.NotNull(Folder);
+    }
+
+    /// <summary>
+    /// Runs the action on a new STA thread, as a window needs, and rethrows what it threw.
+    /// </summary>
+    protected static void OnUiThread(Action action)
+    {
+        Exception error = null;
+        var thread = new Thread(() =>
+        {
+            try { action(); }
+            catch (Exception e) { error = e; }
+        });
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the UI thread did not end");
+        if (error is not null) throw new Exception("on the UI thread", error);
+    }
+
+    /// <summary>
+    /// Lets the window handle its pending messages until the condition holds.
+    /// </summary>
+    protected static void PumpUntil(Func<bool> condition, int timeoutMs = 10000)
+    {
+        var end = DateTime.Now.AddMilliseconds(timeoutMs);
+        while (!condition() && DateTime.Now < end)
+        {
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+        Assert.True(condition(), "timed out");
+    }
+}
