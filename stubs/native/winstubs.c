@@ -1,16 +1,119 @@
 /*
  * Stand-in for the Windows DLL functions that the programs call through P/Invoke and that do not
  * exist off Windows. Mono maps each DLL here by the <dllmap> entries of the program's app.config.
- * Each function is a plain stand-in for the host: Windows Installer knows no product here.
+ * Each function is a plain stand-in for the host, except the registry ones of advapi32, which hand
+ * the call to the managed stand-in (stubs/managed/Advapi32.cs) through Mono's embedding API so that
+ * it is done on the registry Mono serves.
  */
+#include <dlfcn.h>
+#include <errno.h>
 #include <stdint.h>
+#include <string.h>
 
 typedef uint16_t WCHAR;
 typedef uint32_t UINT;
+typedef int32_t LONG;
+typedef int32_t BOOL;
 
+#define ERROR_INVALID_FUNCTION 1
 #define ERROR_NO_MORE_ITEMS 259
+#define ERROR_NOT_ALL_ASSIGNED 1300
+#define ERROR_PRIVILEGE_NOT_HELD 1314
 #define ERROR_UNKNOWN_PRODUCT 1605
 
 /* msi.dll: no product is installed on this machine. */
 UINT MsiEnumProductsW(UINT index, WCHAR *productCode) { return ERROR_NO_MORE_ITEMS; }
 UINT MsiGetProductInfoW(const WCHAR *product, const WCHAR *property, WCHAR *value, UINT *length) { return ERROR_UNKNOWN_PRODUCT; }
+
+/* advapi32 and kernel32 privileges: the token opens, but no privilege is held here. */
+BOOL OpenProcessToken(void *process, UINT access, void **token) { *token = (void *)1; return 1; }
+BOOL LookupPrivilegeValueW(const WCHAR *system, const WCHAR *name, int64_t *luid) { *luid = 0; return 1; }
+BOOL AdjustTokenPrivileges(void *token, BOOL disableAll, void *newState, UINT length, void *previous, UINT *returned)
+{
+    errno = ERROR_NOT_ALL_ASSIGNED; /* what Mono reads back as the last Win32 error */
+    return 1;
+}
+BOOL CloseHandle(void *handle) { return 1; }
+
+/* Hive files need the backup and restore privileges, which no one holds here. */
+LONG RegSaveKeyW(void *key, const WCHAR *file, void *security) { return ERROR_PRIVILEGE_NOT_HELD; }
+LONG RegLoadKeyW(void *key, const WCHAR *subKey, const WCHAR *file) { return ERROR_PRIVILEGE_NOT_HELD; }
+LONG RegUnLoadKeyW(void *key, const WCHAR *subKey) { return ERROR_PRIVILEGE_NOT_HELD; }
+/* The program names these three without the W. */
+LONG RegSaveKey(void *key, const WCHAR *file, void *security) { return ERROR_PRIVILEGE_NOT_HELD; }
+LONG RegLoadKey(void *key, const WCHAR *subKey, const WCHAR *file) { return ERROR_PRIVILEGE_NOT_HELD; }
+LONG RegUnLoadKey(void *key, const WCHAR *subKey) { return ERROR_PRIVILEGE_NOT_HELD; }
+
+/* Mono's embedding API, found in the running process. */
+static void *mono(const char *name) { return dlsym(RTLD_DEFAULT, name); }
+
+struct found { void *assembly; };
+
+static void find_program(void *assembly, void *data)
+{
+    struct found *found = data;
+    void *name = ((void *(*)(void *))mono("mono_assembly_get_name"))(assembly);
+    if (!found->assembly && strcmp(((const char *(*)(void *))mono("mono_assembly_name_get_name"))(name), "RegeditSharp") == 0)
+        found->assembly = assembly;
+}
+
+/* Calls the static method of RegeditSharp.Stubs.Advapi32 and gives the int it returns. */
+static LONG call_managed(const char *method, int count, void **args)
+{
+    static void *klass;
+    if (!klass)
+    {
+        struct found found = { 0 };
+        ((void (*)(void (*)(void *, void *), void *))mono("mono_assembly_foreach"))(find_program, &found);
+        if (!found.assembly) return ERROR_INVALID_FUNCTION;
+        void *image = ((void *(*)(void *))mono("mono_assembly_get_image"))(found.assembly);
+        klass = ((void *(*)(void *, const char *, const char *))mono("mono_class_from_name"))(image, "RegeditSharp.Stubs", "Advapi32");
+        if (!klass) return ERROR_INVALID_FUNCTION;
+    }
+    void *target = ((void *(*)(void *, const char *, int))mono("mono_class_get_method_from_name"))(klass, method, count);
+    void *exception = NULL;
+    void *result = ((void *(*)(void *, void *, void **, void **))mono("mono_runtime_invoke"))(target, NULL, args, &exception);
+    if (exception || !result) return ERROR_INVALID_FUNCTION;
+    return *(LONG *)((void *(*)(void *))mono("mono_object_unbox"))(result);
+}
+
+static void *new_string(const WCHAR *text)
+{
+    int32_t length = 0;
+    if (!text) return NULL;
+    while (text[length]) length++;
+    void *domain = ((void *(*)(void))mono("mono_domain_get"))();
+    return ((void *(*)(void *, const WCHAR *, int32_t))mono("mono_string_new_utf16"))(domain, text, length);
+}
+
+LONG RegSetValueExW(void *key, const WCHAR *name, UINT reserved, UINT type, const uint8_t *data, UINT size)
+{
+    void *domain = ((void *(*)(void))mono("mono_domain_get"))();
+    void *bytes = ((void *(*)(void *, void *, uintptr_t))mono("mono_array_new"))(domain, ((void *(*)(void))mono("mono_get_byte_class"))(), size);
+    if (size) memcpy(((char *(*)(void *, int, uintptr_t))mono("mono_array_addr_with_size"))(bytes, 1, 0), data, size);
+    intptr_t handle = (intptr_t)key;
+    int32_t kind = (int32_t)type;
+    void *args[] = { &handle, new_string(name), &kind, bytes };
+    return call_managed("RegSetValueEx", 4, args);
+}
+
+LONG RegOpenKeyExW(void *key, const WCHAR *subKey, UINT options, UINT access, void **result)
+{
+    intptr_t handle = (intptr_t)key, opened = 0;
+    int32_t desired = (int32_t)access;
+    void *args[] = { &handle, new_string(subKey), &desired, &opened };
+    LONG status = call_managed("RegOpenKeyEx", 4, args);
+    *result = (void *)opened;
+    return status;
+}
+
+LONG RegQueryInfoKeyW(void *key, WCHAR *className, UINT *classLength, UINT *reserved, UINT *subKeys, UINT *maxSubKeyLength,
+    UINT *maxClassLength, UINT *values, UINT *maxValueNameLength, UINT *maxValueLength, UINT *securityLength, int64_t *lastWriteTime)
+{
+    intptr_t handle = (intptr_t)key;
+    int64_t time = 0;
+    void *args[] = { &handle, &time };
+    LONG status = call_managed("RegQueryInfoKey", 2, args);
+    if (lastWriteTime) *lastWriteTime = time;
+    return status;
+}

@@ -16,7 +16,7 @@ internal class ExportJSON : IExport, IDisposable
 	/// </summary>
 	protected virtual string Header => $"{Process.GetCurrentProcess().ProcessName} {Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductVersion} {DateTime.Now:s}";
 	protected virtual Encoding TextEncoding => Encoding.Latin1;
-	public ExportJSON(FileStream fileStream)
+	public ExportJSON(Stream fileStream)
 	{
 		_Stream = new Utf8JsonWriter(fileStream, new JsonWriterOptions() { Indented = true });
 	}
@@ -30,11 +30,12 @@ internal class ExportJSON : IExport, IDisposable
 	}
 
 	/// <summary>
-	/// Writes only the trailing comment and never closes the object opened by WriteHeader.
+	/// Writes the trailing comment and closes the object opened by WriteHeader.
 	/// </summary>
 	public void WriteEnd()
 	{
 		_Stream.WriteCommentValue(Header);
+		_Stream.WriteEndObject();
 	}
 
 	public void WriteKey(string pPath)

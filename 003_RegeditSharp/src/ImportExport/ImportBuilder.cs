@@ -32,7 +32,7 @@ public class ImportBuilder
 			{
 				var pkeyPath = string.Join('\\', split.SkipLast(1));
 				var pname = split?.LastOrDefault();
-				using var psKey = GetRegistryKey(pkeyPath);
+				using var psKey = GetRegistryKey(pkeyPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree, System.Security.AccessControl.RegistryRights.WriteKey);
 				psKey?.DeleteSubKeyTree(pname, false);
 			}
 		}

@@ -147,22 +147,23 @@ namespace RegeditSharp.ImportExport
                 }
             }
 
-            // Hex data typed as a string is decoded with the file's encoding; the final two bytes
-            // are treated as the terminator and dropped, and the Math.Max keeps the count at or
-            // above zero for shorter arrays.
+            // Hex data typed as a string is decoded with the file's encoding; the final NUL (one
+            // byte in Latin-1, two in UTF-16) is the terminator and dropped, and the Math.Max keeps
+            // the count at or above zero for shorter arrays.
             if (pObject is byte[])
             {
+                int terminator = _CurrentEncoder!.GetByteCount("\0");
                 if (kind == RegistryValueKindEx.String || kind == RegistryValueKindEx.ExpandString)
                 {
                     var tmp = (byte[])pObject;
-                    pObject = _CurrentEncoder!.GetString(tmp, 0, Math.Max(0, tmp.Length - 2));
+                    pObject = _CurrentEncoder!.GetString(tmp, 0, Math.Max(0, tmp.Length - terminator));
                 }
                 else if (kind == RegistryValueKindEx.MultiString)
                 {
                     var data = (byte[])pObject;
                     // Multi-string data is cut on NUL characters and empty pieces are removed, so
                     // empty strings inside the list are lost.
-                    pObject = _CurrentEncoder!.GetString(data, 0, Math.Max(0, data.Length - 2))
+                    pObject = _CurrentEncoder!.GetString(data, 0, Math.Max(0, data.Length - terminator))
                         .Split('\0', StringSplitOptions.RemoveEmptyEntries);
                 }
             }
@@ -181,7 +182,7 @@ namespace RegeditSharp.ImportExport
             _Stream.Position = 0;
             // BOM detection is off so each encoding is tested as given; the reader leaves the
             // stream open for the next attempt and for the import.
-            using (var sr = new StreamReader(_Stream, TextEncodingNT4, detectEncodingFromByteOrderMarks: false, leaveOpen: true))
+            using (var sr = new StreamReader(_Stream, TextEncodingNT4, detectEncodingFromByteOrderMarks: false, bufferSize: 1024, leaveOpen: true))
             {
                 var line = sr.ReadLine();
                 var sLine = line?.Trim();
@@ -196,7 +197,7 @@ namespace RegeditSharp.ImportExport
             if (pEncoding == null)
             {
                 _Stream.Position = 0;
-                using (var sr = new StreamReader(_Stream, TextEncodingNT5, detectEncodingFromByteOrderMarks: false, leaveOpen: true))
+                using (var sr = new StreamReader(_Stream, TextEncodingNT5, detectEncodingFromByteOrderMarks: false, bufferSize: 1024, leaveOpen: true))
                 {
                     var line = sr.ReadLine();
                     var sLine = line?.Trim();
@@ -234,7 +235,7 @@ namespace RegeditSharp.ImportExport
                     throw new BadImageFormatException("Bad Header or Bad Encoding file");
                 }
                 string? sLine = null;
-                using (var sr = new StreamReader(_Stream, this._CurrentEncoder!, detectEncodingFromByteOrderMarks: true, leaveOpen: true))
+                using (var sr = new StreamReader(_Stream, this._CurrentEncoder!, detectEncodingFromByteOrderMarks: true, bufferSize: 1024, leaveOpen: true))
                 {
                     _Stream.Seek(StreamPosition, SeekOrigin.Begin);
                     while ((sLine = sr.ReadLine()) != null)
@@ -260,7 +261,7 @@ namespace RegeditSharp.ImportExport
                     throw new BadImageFormatException("Bad Header or Bad Encoding file");
                 }
                 string? sLine = null;
-                using (var sr = new StreamReader(_Stream, this._CurrentEncoder!, detectEncodingFromByteOrderMarks: true, leaveOpen: true))
+                using (var sr = new StreamReader(_Stream, this._CurrentEncoder!, detectEncodingFromByteOrderMarks: true, bufferSize: 1024, leaveOpen: true))
                 {
                     _Stream.Seek(StreamPosition, SeekOrigin.Begin);
                     while ((sLine = sr.ReadLine()) != null)
@@ -345,9 +346,9 @@ namespace RegeditSharp.ImportExport
             // opened with leaveOpen.
             using (var sr = new StreamReader(_Stream, this._CurrentEncoder!))
             {
-                // Seeking after the reader is built but before its first read makes it start past
-                // the header.
-                _Stream.Seek(StreamPosition, SeekOrigin.Begin);
+                // The reader reads the header line itself, whatever its encoding and line break,
+                // so that the next line read is line 2.
+                sr.ReadLine();
 
                 string? sLine = null;
                 bool bIsHex = false;

@@ -1,3 +1,5 @@
+using System.Buffers;
+
 namespace RegeditSharp.Utils;
 
 internal static class EnumerableExtensions
@@ -15,5 +17,25 @@ internal static class EnumerableExtensions
                 yield return child;
             }
         }
+    }
+
+    /// <summary>
+    /// The bytes of first followed by those of second.
+    /// </summary>
+    public static byte[] Merge(this byte[] first, byte[]? second)
+    {
+        return second is null ? first : [.. first, .. second];
+    }
+
+    /// <summary>
+    /// Replaces the rented buffer by one of at least newSize, keeping its content, and gives the
+    /// old one back to the pool.
+    /// </summary>
+    public static void ResizeBufferFromPool<T>(this ArrayPool<T> pool, ref T[] buffer, int newSize)
+    {
+        T[] larger = pool.Rent(newSize);
+        Array.Copy(buffer, larger, Math.Min(buffer.Length, larger.Length));
+        pool.Return(buffer);
+        buffer = larger;
     }
 }

@@ -1,3 +1,5 @@
+using System.Text;
+
 namespace RegeditSharp.Utils;
 
 /// <summary>
@@ -10,6 +12,39 @@ internal static class SpanExtensions
     public static SpanSplitEnumerator Split(this ReadOnlySpan<char> source, params char[] separators) => new(source, separators, StringSplitOptions.None);
 
     public static SpanSplitEnumerator Split(this ReadOnlySpan<char> source, char separator, StringSplitOptions options) => new(source, [separator], options);
+
+    /// <summary>
+    /// Every occurrence of oldValue replaced by newValue.
+    /// </summary>
+    public static ReadOnlySpan<char> ReplaceString(this ReadOnlySpan<char> source, ReadOnlySpan<char> oldValue, ReadOnlySpan<char> newValue)
+    {
+        int index = source.IndexOf(oldValue);
+        if (oldValue.IsEmpty || index < 0) return source;
+        var result = new StringBuilder(source.Length);
+        while (index >= 0)
+        {
+            result.Append(source.Slice(0, index).ToString()).Append(newValue.ToString());
+            source = source.Slice(index + oldValue.Length);
+            index = source.IndexOf(oldValue);
+        }
+        return result.Append(source.ToString()).ToString().AsSpan();
+    }
+
+    /// <summary>
+    /// The text of a quoted .reg string: each backslash escape gives the character after it, so
+    /// \\ becomes \ and \" becomes ".
+    /// </summary>
+    public static ReadOnlySpan<char> EscapeString(this ReadOnlySpan<char> source)
+    {
+        if (source.IndexOf('\\') < 0) return source;
+        var result = new StringBuilder(source.Length);
+        for (int i = 0; i < source.Length; i++)
+        {
+            if (source[i] == '\\' && i + 1 < source.Length) i++;
+            result.Append(source[i]);
+        }
+        return result.ToString().AsSpan();
+    }
 }
 
 /// <summary>
