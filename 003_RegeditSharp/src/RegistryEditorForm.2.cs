@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Microsoft.VisualBasic;
+using Constants = RegeditSharp.Shared.Constants;
 using Microsoft.Win32;
 using RegeditSharp.Controls;
 using RegeditSharp.Models;
@@ -628,7 +629,7 @@ public partial class RegistryEditorForm : UserControl
 
     public bool SetRegistryPath(string pPath)
     {
-        this.ctlTextBoxPath.Text = pPath;
+        this.ctlTextBoxPath.Text = pPath?.Split('\0')[0];
         this.ContextMenuTreeView?.Hide();
         this._ContextMenuHistory?.Hide();
         // The incoming text carries the tree path after a nul separator. Without a second part,
@@ -712,7 +713,8 @@ public partial class RegistryEditorForm : UserControl
         {
             _CacheControl = new Control();
         }
-        return _CacheControl.LogicalToDeviceUnits(value);
+        using var graphics = _CacheControl.CreateGraphics();
+        return (int)Math.Round(value * graphics.DpiX / 96f);
     }
 
     protected static Icon LoadIcon(string psIconPathWithOptionalIndex)

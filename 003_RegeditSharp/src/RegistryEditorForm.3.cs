@@ -184,13 +184,14 @@ public partial class RegistryEditorForm
                     {
                         // Each matched name is removed from the old list, so whatever remains
                         // afterwards is the set of subkeys that no longer exist.
-                        if (!vOldNodesString.Contains(sKey))
+                        int iOldIndex = vOldNodesString.FindIndex(a => string.Equals(a, sKey, StringComparison.OrdinalIgnoreCase));
+                        if (iOldIndex < 0)
                         {
                             vNewNodesList.Add(sKey);
                         }
                         else
                         {
-                            vOldNodesString.Remove(sKey);
+                            vOldNodesString.RemoveAt(iOldIndex);
                         }
                     }
                 }

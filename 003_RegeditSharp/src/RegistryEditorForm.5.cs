@@ -52,7 +52,7 @@ namespace RegeditSharp
             var item = new ListViewItem(string.IsNullOrWhiteSpace(Label) ? Strings.DefaultValue : Label, monospaced ? 1 : 0)
             {
                 Tag = Label,
-                Checked = IsFavorite(sFullPath + s_RegistrySeparator + Label)
+                Checked = IsFavorite($"{sFullPath}\0{Label}")
             };
             // The state image follows the favourite check, so a favourite shows its marked image
             // from the start.
@@ -355,9 +355,9 @@ namespace RegeditSharp
             else // UnFavorite
             {
                 var nodePath = myVirtualTreeView1.SelectedNode?.GetFullPath(myVirtualTreeView1);
-                // The path is built as node path, separator, value name, the same form IsFavorite
+                // The path is built as node path, NUL, value name, the same form IsFavorite
                 // receives when the row is created.
-                nodePath += s_RegistrySeparator + addOrRemove.Tag?.ToString();
+                nodePath += "\0" + addOrRemove.Tag?.ToString();
                 foreach (var couple in RegistryItemKey.GetRegeditFavorites())
                 {
                     // The match ignores case. Every matching entry is removed, not only the first
@@ -460,33 +460,33 @@ namespace RegeditSharp
                 {
                     int cx = LogicalToDeviceUnits(16);
                     int cy = LogicalToDeviceUnits(16);
-                    e.Graphics.DrawIcon(icoToUseForLine0, new Rectangle(itemTextBounds.X + 4, itemTextBounds.Y, cx, cy));
-                    itemTextBounds.X += cx + 4;
-                    itemTextBounds.Width -= cx + 4;
+                    e.Graphics.DrawIcon(icoToUseForLine0, new Rectangle(itemTextBounds.X + LogicalToDeviceUnits(4), itemTextBounds.Y, cx, cy));
+                    itemTextBounds.X += cx + LogicalToDeviceUnits(4);
+                    itemTextBounds.Width -= cx + LogicalToDeviceUnits(4);
                     icoToUseForLine0?.Dispose();
                 }
                 else if (icoToUseForLine1 != null)
                 {
                     int cx = LogicalToDeviceUnits(16);
                     int cy = LogicalToDeviceUnits(16);
-                    e.Graphics.DrawIcon(icoToUseForLine1, new Rectangle(itemTextBounds.X + 4, itemTextBounds.Y, cx, cy));
-                    itemTextBounds.X += cx + 4;
-                    itemTextBounds.Width -= cx + 4;
+                    e.Graphics.DrawIcon(icoToUseForLine1, new Rectangle(itemTextBounds.X + LogicalToDeviceUnits(4), itemTextBounds.Y, cx, cy));
+                    itemTextBounds.X += cx + LogicalToDeviceUnits(4);
+                    itemTextBounds.Width -= cx + LogicalToDeviceUnits(4);
                     icoToUseForLine1?.Dispose();
                 }
 
                 var font = ctlListViewValues.Font;
                 var size0 = TextRenderer.MeasureText(line0_value, font);
-                TextRenderer.DrawText(e.Graphics, line0_value, font, itemTextBounds, ctlListViewValues.ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis | TextFormatFlags.HidePrefix);
+                TextRenderer.DrawText(e.Graphics, line0_value, font, itemTextBounds, ctlListViewValues.ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis | TextFormatFlags.NoPrefix);
                 // The hints start after the measured width of the value text. They are drawn only
                 // when at least one hint is non-empty.
                 if (lines.Where(a=> !string.IsNullOrEmpty(a)).Count() > 0)
                 {
-                    // Null hints are skipped, but an empty hint still adds a " - " separator.
-                    string moreinfo = string.Join(" - ", lines.Where(a => a != null));
+                    // Empty hints are skipped, so no " - " separator is left dangling.
+                    string moreinfo = string.Join(" - ", lines.Where(a => !string.IsNullOrWhiteSpace(a)));
                     itemTextBounds.X += size0.Width;
                     itemTextBounds.Width -= size0.Width;
-                    TextRenderer.DrawText(e.Graphics, moreinfo, font, itemTextBounds, Color.Gray, TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis | TextFormatFlags.HidePrefix);
+                    TextRenderer.DrawText(e.Graphics, moreinfo, font, itemTextBounds, Color.Gray, TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis | TextFormatFlags.NoPrefix);
                 }
             }
             else

@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Diagnostics.Metrics;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Tracing;
 using System.Drawing;
@@ -14,7 +13,6 @@ using System.Security.Principal;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using RegeditSharp.Controls;
-using RegeditSharp.Misc;
 using RegeditSharp.Models;
 
 namespace RegeditSharp

@@ -50,8 +50,8 @@ namespace RegeditSharp
         private void ConvertPixelsListImageToDPI(ImageList ctlImageList)
         {
             ctlImageList.ImageSize = new Size(
-                this.LogicalToDeviceUnits(ctlImageList.ImageSize.Width),
-                this.LogicalToDeviceUnits(ctlImageList.ImageSize.Height)
+                LogicalToDeviceUnits(ctlImageList.ImageSize.Width),
+                LogicalToDeviceUnits(ctlImageList.ImageSize.Height)
                 );
         }
         #region Properties
@@ -73,8 +73,8 @@ namespace RegeditSharp
             // Network computer ids start at 2 because 1 is the local computer's tag. The loop
             // takes the smallest unused id, so ids freed by removed computers can be used again.
             int iNewId = 2;
-            while (_RootNetworkNodeComputers.Any(a => a.Value.Tag == iNewId)) iNewId++;
-            MyVirtualTreeNode vRootNodeComputer = new MyVirtualTreeNode() { Tag = iNewId };
+            while (_RootNetworkNodeComputers.Any(a => a.Value.Tag == (IntPtr)iNewId)) iNewId++;
+            MyVirtualTreeNode vRootNodeComputer = new MyVirtualTreeNode() { Tag = (IntPtr)iNewId };
 
             // The dictionary ignores case, so adding a name that differs only in case throws,
             // before any tree node is made.
@@ -264,13 +264,11 @@ namespace RegeditSharp
             ((ToolStrip)this.ctlBreadcrumb).Renderer = new MyToolStripThemeRenderer();
 
             // Main
-            this.exportFileDialog.ClientGuid = GuidOpenFileDialog;
             this.exportFileDialog.AutoUpgradeEnabled = true;
             this.exportFileDialog.AddExtension = true;
             // The resource filter uses '#' where a file dialog filter needs '|', and the outer
             // separators are trimmed so the filter string stays valid.
             this.exportFileDialog.Filter = Strings.IDS_REGEXPORTFILEFILTER.Replace("#", "|").Trim('|');
-            this.importFileDialog.ClientGuid = GuidOpenFileDialog;
             this.importFileDialog.AutoUpgradeEnabled = true;
             this.importFileDialog.AddExtension = true;
             this.importFileDialog.Filter = Strings.IDS_REGEXPORTFILEFILTER.Replace("#", "|").Trim('|');
@@ -330,7 +328,7 @@ namespace RegeditSharp
             ctlTextBoxPath.AutoCompleteCustomSource = _AutoCompleteStringCollection;
 
             #region My VirtualTreeView paint handler
-            myVirtualTreeView1.Indent = this.LogicalToDeviceUnits(16);
+            myVirtualTreeView1.Indent = LogicalToDeviceUnits(16);
             // Node text is stored once rather than called back for, while children, images and
             // state are resolved on demand so that large keys load quickly.
             myVirtualTreeView1.IsTextUseCallback = false;
@@ -606,7 +604,7 @@ namespace RegeditSharp
         /// </summary>
         private IntPtr BuildImageListForStars()
         {
-            int size = this.LogicalToDeviceUnits(17);
+            int size = LogicalToDeviceUnits(17);
 
             int resize = GetStarResourceId(size);
 

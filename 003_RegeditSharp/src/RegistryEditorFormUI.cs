@@ -78,13 +78,13 @@ public partial class RegistryEditorForm : UserControl
                         if (key != null)
                         {
                             // Joins parts 2 and beyond back into a relative path. For
-                            // "Computer\HKEY_LOCAL_MACHINE\SOFTWARE\Mic" this is "SOFTWARE\Mic".
+                            // "Computer\HKEY_LOCAL_MACHINE\SOFTWARE\Mic" this is "SOFTWARE".
                             string sPath = string.Join($"{s_RegistrySeparator}", _arrPathsS.Skip(2).Take(_arrPathsS.Length - 2));
                             using (var osKey = key.OpenSubKey(sPath))
                             {
                                 string sComputerPrefix = string.IsNullOrEmpty(sComputerName) ? string.Empty : $"{sComputerName}{s_RegistrySeparator}";
                                 if (osKey != null)
-                                    result = osKey.GetSubKeyNames().Select(kh => $"{sComputerPrefix}{sPath}{s_RegistrySeparator}{kh}").Order(_MyStringRegistryComparer).ToArray();
+                                    result = osKey.GetSubKeyNames().Select(kh => $"{sComputerPrefix}{string.Join($"{s_RegistrySeparator}", _arrPathsS.Skip(1))}{s_RegistrySeparator}{kh}").Order(_MyStringRegistryComparer).ToArray();
                             }
                         }
                     }
@@ -151,19 +151,35 @@ public partial class RegistryEditorForm : UserControl
             myVirtualTreeView1.Focus();
             if (pValue != null)
             {
-                foreach (ListViewItem item in ctlListViewValues.Items)
+                Action selectValue = () =>
                 {
-                    // Values are matched on Tag by exact, case-sensitive comparison, unlike
-                    // SelectValue, which compares display text.
-                    if (item.Tag as string == pValue)
+                    foreach (ListViewItem item in ctlListViewValues.Items)
                     {
-                        item.EnsureVisible();
-                        ctlListViewValues.Focus();
-                        item.Selected = item.Focused = true;
+                        // Values are matched on Tag by exact, case-sensitive comparison, unlike
+                        // SelectValue, which compares display text.
+                        if (item.Tag as string == pValue)
+                        {
+                            item.EnsureVisible();
+                            ctlListViewValues.Focus();
+                            item.Selected = item.Focused = true;
+                        }
+                        else
+                            item.Selected = false;
                     }
-                    else
-                        item.Selected = false;
+                };
+                // While the values are still loading, the value is selected once they are listed.
+                if (backgroundWorkerValues.IsBusy)
+                {
+                    EventHandler onShowValuesEnd = null;
+                    onShowValuesEnd = (sender, e) =>
+                    {
+                        OnShowValuesEnd -= onShowValuesEnd;
+                        selectValue();
+                    };
+                    OnShowValuesEnd += onShowValuesEnd;
                 }
+                else
+                    selectValue();
             }
             isOk = true;
         }

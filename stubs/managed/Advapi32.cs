@@ -80,6 +80,31 @@ internal static class Advapi32
         }
     }
 
+    /// <summary>
+    /// The value's data as Windows stores it: strings in UTF-16 with their terminators, numbers
+    /// in little-endian order.
+    /// </summary>
+    private static int RegQueryValueEx(IntPtr hKey, string? name, out int type, out byte[] data)
+    {
+        type = 0;
+        data = [];
+        using var key = Resolve(hKey);
+        if (key is null) return ERROR_INVALID_HANDLE;
+        object? value = key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+        if (value is null) return ERROR_FILE_NOT_FOUND;
+        type = (int)key.GetValueKind(name);
+        data = value switch
+        {
+            string text => Encoding.Unicode.GetBytes(text + "\0"),
+            string[] lines => Encoding.Unicode.GetBytes(string.Concat(lines.Select(a => a + "\0")) + "\0"),
+            int number => BitConverter.GetBytes(number),
+            long number => BitConverter.GetBytes(number),
+            byte[] bytes => bytes,
+            _ => []
+        };
+        return ERROR_SUCCESS;
+    }
+
     private static int RegOpenKeyEx(IntPtr hKey, string? subKey, int samDesired, out IntPtr result)
     {
         result = IntPtr.Zero;

@@ -1,14 +1,17 @@
 /*
  * Stand-in for the Windows DLL functions that the programs call through P/Invoke and that do not
  * exist off Windows. Mono maps each DLL here by the <dllmap> entries of the program's app.config.
- * Each function is a plain stand-in for the host, except the registry ones of advapi32, which hand
+ * Each function is a plain stand-in for the host (see each group below), except the registry ones of advapi32, which hand
  * the call to the managed stand-in (stubs/managed/Advapi32.cs) through Mono's embedding API so that
  * it is done on the registry Mono serves.
  */
 #include <dlfcn.h>
 #include <errno.h>
 #include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
+#include <unistd.h>
 
 typedef uint16_t WCHAR;
 typedef uint32_t UINT;
@@ -34,6 +37,60 @@ BOOL AdjustTokenPrivileges(void *token, BOOL disableAll, void *newState, UINT le
     return 1;
 }
 BOOL CloseHandle(void *handle) { return 1; }
+
+/* shell32, comctl32 and user32: the shell has no icon, image list or string resource here. */
+LONG SHGetStockIconInfo(UINT id, UINT flags, void *info) { return (LONG)0x80004005; /* E_FAIL */ }
+void *SHGetFileInfoW(const WCHAR *path, UINT attributes, void *info, UINT size, UINT flags) { return NULL; }
+UINT ExtractIconExW(const WCHAR *file, int index, void **large, void **small, UINT count) { return 0; }
+void *ImageList_LoadImageW(void *instance, const void *name, int cx, int grow, UINT mask, UINT type, UINT flags) { return NULL; }
+BOOL ImageList_Remove(void *list, int index) { return 0; }
+BOOL DestroyIcon(void *icon) { return 1; }
+int LoadStringW(void *instance, UINT id, WCHAR *buffer, int size) { return 0; }
+/* Window messages: the managed controls do the work here, so a message changes nothing. */
+intptr_t SendMessage(void *window, UINT message, intptr_t wParam, intptr_t lParam) { return 0; }
+intptr_t SendMessageA(void *window, UINT message, intptr_t wParam, intptr_t lParam) { return 0; }
+intptr_t SendMessageW(void *window, UINT message, intptr_t wParam, intptr_t lParam) { return 0; }
+/* uxtheme: no visual styles here; the theme is taken as applied. */
+LONG SetWindowTheme(void *window, const void *subApp, const void *subIdList) { return 0; }
+/* kernel32: no Windows module can be loaded here. */
+void *LoadLibraryExW(const WCHAR *file, void *reserved, UINT flags) { return NULL; }
+BOOL FreeLibrary(void *module) { return 1; }
+void *GetModuleHandle(const WCHAR *name) { return NULL; }
+void *GetModuleHandleW(const WCHAR *name) { return NULL; }
+
+/* shlwapi: looks the file up as a path, then in each folder of PATH; the full path replaces the
+ * name in the caller's buffer (MAX_PATH characters, in the platform's character set). */
+BOOL PathFindOnPathA(char *file, const char **otherDirs)
+{
+    char candidate[4096];
+    if (!file || !*file) return 0;
+    if (strchr(file, '/') && access(file, F_OK) == 0) return 1;
+    const char *path = getenv("PATH");
+    while (path && *path)
+    {
+        const char *end = strchr(path, ':');
+        size_t length = end ? (size_t)(end - path) : strlen(path);
+        if (length && snprintf(candidate, sizeof candidate, "%.*s/%s", (int)length, path, file) < (int)sizeof candidate
+            && access(candidate, F_OK) == 0 && strlen(candidate) < 260)
+        {
+            strcpy(file, candidate);
+            return 1;
+        }
+        path = end ? end + 1 : NULL;
+    }
+    return 0;
+}
+BOOL PathFindOnPath(char *file, const char **otherDirs) { return PathFindOnPathA(file, otherDirs); }
+
+/* aclui and authz: the permissions dialog cannot open here. */
+BOOL EditSecurity(void *owner, void *information) { errno = 120; /* ERROR_CALL_NOT_IMPLEMENTED */ return 0; }
+BOOL AuthzInitializeResourceManager(UINT flags, void *check, void *compute, void *freeGroups, const WCHAR *name, void **manager)
+{
+    *manager = NULL;
+    errno = 120;
+    return 0;
+}
+BOOL AuthzFreeResourceManager(void *manager) { return 1; }
 
 /* Hive files need the backup and restore privileges, which no one holds here. */
 LONG RegSaveKeyW(void *key, const WCHAR *file, void *security) { return ERROR_PRIVILEGE_NOT_HELD; }
@@ -115,5 +172,22 @@ LONG RegQueryInfoKeyW(void *key, WCHAR *className, UINT *classLength, UINT *rese
     void *args[] = { &handle, &time };
     LONG status = call_managed("RegQueryInfoKey", 2, args);
     if (lastWriteTime) *lastWriteTime = time;
+    return status;
+}
+
+LONG RegQueryValueExW(void *key, const WCHAR *name, UINT *reserved, UINT *type, uint8_t *data, UINT *size)
+{
+    intptr_t handle = (intptr_t)key;
+    int32_t kind = 0;
+    void *bytes = NULL;
+    void *args[] = { &handle, new_string(name), &kind, &bytes };
+    LONG status = call_managed("RegQueryValueEx", 4, args);
+    if (status != 0) return status;
+    UINT length = (UINT)((uintptr_t (*)(void *))mono("mono_array_length"))(bytes);
+    if (type) *type = (UINT)kind;
+    /* As Windows: no buffer asks for the size, too small a buffer gets ERROR_MORE_DATA. */
+    if (data && size && *size < length) status = 234;
+    else if (data && length) memcpy(data, ((char *(*)(void *, int, uintptr_t))mono("mono_array_addr_with_size"))(bytes, 1, 0), length);
+    if (size) *size = length;
     return status;
 }

@@ -27,20 +27,38 @@ public abstract class ScratchTest
         Assert.NotNull(Folder);
     }
 
+    private static readonly System.Collections.Concurrent.BlockingCollection<Action> s_UiWork = StartUiThread();
+
     /// <summary>
-    /// Runs the action on a new STA thread, as a window needs, and rethrows what it threw.
+    /// One STA thread runs every window of the tests: Mono's WinForms hands background work back
+    /// to the first thread that made a window.
+    /// </summary>
+    private static System.Collections.Concurrent.BlockingCollection<Action> StartUiThread()
+    {
+        var work = new System.Collections.Concurrent.BlockingCollection<Action>();
+        var thread = new Thread(() =>
+        {
+            foreach (var action in work.GetConsumingEnumerable()) action();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return work;
+    }
+
+    /// <summary>
+    /// Runs the action on the UI thread and rethrows what it threw.
     /// </summary>
     protected static void OnUiThread(Action action)
     {
         Exception error = null;
-        var thread = new Thread(() =>
+        using var done = new ManualResetEventSlim();
+        s_UiWork.Add(() =>
         {
             try { action(); }
             catch (Exception e) { error = e; }
+            finally { done.Set(); }
         });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the UI thread did not end");
+        Assert.True(done.Wait(TimeSpan.FromMinutes(2)), "the UI thread did not end");
         if (error is not null) throw new Exception("on the UI thread", error);
     }
 

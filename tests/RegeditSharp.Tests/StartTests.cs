@@ -11,29 +11,27 @@ public class StartTests : ScratchTest
     public void MainOpensTheWindowInTheSavedLanguageAndEndsWhenItCloses()
     {
         RegistryItemKey.SetCultureInfo(new CultureInfo("fr"));
+        string title = null;
         try
         {
             var main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-            Exception error = null;
-            var thread = new Thread(() =>
+            var closing = new Thread(() =>
             {
-                try { main.Invoke(null, [Array.Empty<string>()]); }
-                catch (Exception e) { error = e; }
+                MainFormMDI window = null;
+                SpinWait.SpinUntil(() => (window = Application.OpenForms.OfType<MainFormMDI>().FirstOrDefault()) is { IsHandleCreated: true, Visible: true }, 30000);
+                title = (string)window?.Invoke(new Func<string>(() => window.Text));
+                window?.BeginInvoke(new Action(window.Close));
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-
-            MainFormMDI window = null;
-            Assert.True(SpinWait.SpinUntil(() => (window = Application.OpenForms.OfType<MainFormMDI>().FirstOrDefault()) is { IsHandleCreated: true, Visible: true }, 30000));
-            Assert.Equal("Éditeur du Registre", (string)window.Invoke(new Func<string>(() => window.Text)));
-
-            window.BeginInvoke(new Action(window.Close));
-            Assert.True(thread.Join(30000), "Main did not return after its window closed");
-            Assert.Null(error);
+            closing.Start();
+            // Main returns only once the application context ends, after its window closed.
+            OnUiThread(() => main.Invoke(null, [Array.Empty<string>()]));
+            Assert.True(closing.Join(30000));
+            Assert.Equal("Éditeur du Registre", title);
         }
         finally
         {
             RegistryItemKey.SetCultureInfo(null);
+            OnUiThread(() => CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture ?? CultureInfo.InstalledUICulture);
         }
     }
 }

@@ -545,7 +545,7 @@ public class MyListView : ListView
 		}
 		// Two logical pixels of left padding are scaled to the current DPI, so at 192 DPI the text
 		// moves 4 pixels.
-		int num = LogicalToDeviceUnits(2);
+		int num = RegistryEditorForm.LogicalToDeviceUnits(2);
 		subItemRect.X += num;
 		subItemRect.Width -= num;
 		TextRenderer.DrawText(e.Graphics, e.Header.Text, e.Font, subItemRect, HeaderForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis);

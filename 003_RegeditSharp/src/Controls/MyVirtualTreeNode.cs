@@ -13,6 +13,15 @@ namespace RegeditSharp.Controls
         {
             _hitem = hitem;
         }
+
+        /// <summary>
+        /// A node not yet in the tree, known by its text until it is inserted.
+        /// </summary>
+        public MyVirtualTreeNode(string text)
+        {
+            _Text = text;
+        }
+        private readonly string? _Text;
         public IntPtr _hitem
         {
             get;
@@ -276,7 +285,7 @@ namespace RegeditSharp.Controls
         /// Recurse set, each child's subtree is added too. For example, two children, the first
         /// having three children of its own, give 2 without recursion and 5 with it.
         /// </summary>
-        private int CountNodes(MyVirtualTreeView tv, bool Recurse = false, IntPtr startNode = 0)
+        private int CountNodes(MyVirtualTreeView tv, bool Recurse = false, IntPtr startNode = default)
         {
             var nodeCount = 0;
             // get initial node
@@ -332,7 +341,7 @@ namespace RegeditSharp.Controls
         /// </summary>
         public void LoadItem(MyVirtualTreeView tv)
         {
-            if (this.Tag == 0 && TryGetItem(tv, ComCtl32.TVIF.PARAM, out var def))
+            if (this.Tag == IntPtr.Zero && TryGetItem(tv, ComCtl32.TVIF.PARAM, out var def))
                 this.Tag = def.lParam;
         }
 
@@ -340,7 +349,7 @@ namespace RegeditSharp.Controls
         /// Only the fields named in mask are valid in ret. For text, the caller supplies the buffer
         /// pointer and its capacity.
         /// </summary>
-        public bool TryGetItem(MyVirtualTreeView tv, ComCtl32.TVIF mask, out ComCtl32.TVITEMW ret, IntPtr ptrBuffText = 0, int iSizeBuffText = 0)
+        public bool TryGetItem(MyVirtualTreeView tv, ComCtl32.TVIF mask, out ComCtl32.TVITEMW ret, IntPtr ptrBuffText = default, int iSizeBuffText = 0)
         {
             ret = new ComCtl32.TVITEMW();
             ret.hItem = _hitem;
@@ -360,10 +369,11 @@ namespace RegeditSharp.Controls
         /// </summary>
         public string? GetText(MyVirtualTreeView tv)
         {
+            if (_hitem == IntPtr.Zero && _Text is not null) return _Text;
             string? strResult = null;
             if (tv.IsTextUseCallback)
             {
-                if (TryGetItem(tv, MyVirtualTreeView.ComCtl32.TVIF.PARAM, out var pItemGetItemTextOnly, 0, 0))
+                if (TryGetItem(tv, MyVirtualTreeView.ComCtl32.TVIF.PARAM, out var pItemGetItemTextOnly, IntPtr.Zero, 0))
                 {
                     strResult = tv.CallbackGetString?.Invoke(this, pItemGetItemTextOnly.lParam);
                 }
@@ -384,12 +394,20 @@ namespace RegeditSharp.Controls
                         // copy shared string return if succeed with windows api 
                         if (pItemGetItemTextOnly.pszText != IntPtr.Zero)
                         {
-                            strResult = System.Runtime.InteropServices.Marshal.PtrToStringAuto(pItemGetItemTextOnly.pszText);
+                            strResult = System.Runtime.InteropServices.Marshal.PtrToStringUni(pItemGetItemTextOnly.pszText);
                         }
                     }
                 }
             }
             return strResult;
+        }
+
+        /// <summary>
+        /// The name of the key, or of the computer, that the item shows.
+        /// </summary>
+        public string? GetKeyName(MyVirtualTreeView tv)
+        {
+            return GetText(tv);
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ public class RegistryKeyEx : IDisposable
     private static readonly Dictionary<IntPtr, RegistryKey> s_OpenKeys = new();
     private static long s_LastHandle = 0x10000;
 
-    private readonly RegistryKey _Key;
+    private readonly RegistryKey? _Key;
     private IntPtr _HandleId;
     // A key resolved from the table is shared by every node and caller holding its handle.
     private bool _IsShared;
@@ -26,17 +26,43 @@ public class RegistryKeyEx : IDisposable
         _Key = key;
     }
 
+    /// <summary>
+    /// A handle that could not be resolved gives a key whose every use fails, as an invalid handle
+    /// does on Windows.
+    /// </summary>
+    private RegistryKey Key => _Key ?? throw new IOException("The handle is invalid.");
+
     public static RegistryKey CurrentUser => Registry.CurrentUser;
 
     public bool IsForcedRootValue { get; set; }
 
-    public bool IsRootValue => IsForcedRootValue || Name.IndexOf('\\') < 0;
+    /// <summary>
+    /// A hive: one marked so, one named without a parent, or, for a key known only by its handle
+    /// (which has no name on Windows), one of Windows' predefined handles.
+    /// </summary>
+    public bool IsRootValue => IsForcedRootValue || (Name.Length > 0 ? Name.IndexOf('\\') < 0 : IsPredefinedHandle);
+
+    private bool IsPredefinedHandle
+    {
+        get
+        {
+            try
+            {
+                long handle = _Key!.Handle.DangerousGetHandle().ToInt64() & 0xFFFFFFFF;
+                return handle >= 0x80000000 && handle <= 0x80000006;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
 
     public bool IsPerformanceData => Name.StartsWith(RegistryItemKey.CST_PerformanceData, StringComparison.OrdinalIgnoreCase);
 
-    public string Name => _Key.Name;
+    public string Name => _Key?.Name ?? string.Empty;
 
-    public int SubKeyCount => _Key.SubKeyCount;
+    public int SubKeyCount => Key.SubKeyCount;
 
     public SafeRegistryHandle Handle
     {
@@ -44,7 +70,7 @@ public class RegistryKeyEx : IDisposable
         {
             try
             {
-                return _Key.Handle;
+                return Key.Handle;
             }
             catch (NotImplementedException)
             {
@@ -55,7 +81,7 @@ public class RegistryKeyEx : IDisposable
                         // Windows hands out handles that allow writing wherever the user may;
                         // the table keeps its own key, opened for writing, alive like an HKEY.
                         _HandleId = new IntPtr(s_LastHandle += 4);
-                        s_OpenKeys[_HandleId] = RegistryItemKey.GetRegistryKey(Name, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl)?._Key ?? _Key;
+                        s_OpenKeys[_HandleId] = RegistryItemKey.GetRegistryKey(Name, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl)?._Key ?? Key;
                     }
                 }
                 return new SafeRegistryHandle(_HandleId, false);
@@ -69,10 +95,20 @@ public class RegistryKeyEx : IDisposable
         {
             if (s_OpenKeys.TryGetValue(handle.DangerousGetHandle(), out var key))
             {
+                // The table keeps the key; a wrapper that owns the handle must not close it
+                // through advapi32 when it is collected.
+                GC.SuppressFinalize(handle);
                 return new RegistryKeyEx(key) { _IsShared = true };
             }
         }
-        return new RegistryKeyEx(RegistryKey.FromHandle(handle));
+        try
+        {
+            return new RegistryKeyEx(RegistryKey.FromHandle(handle));
+        }
+        catch (NotImplementedException)
+        {
+            return new RegistryKeyEx(null!);
+        }
     }
 
     public static RegistryKeyEx OpenRemoteBaseKey(RegistryHive hKey, string machineName)
@@ -82,33 +118,46 @@ public class RegistryKeyEx : IDisposable
 
     private static RegistryKeyEx? Wrap(RegistryKey? key) => key is null ? null : new RegistryKeyEx(key);
 
-    public RegistryKeyEx? OpenSubKey(string name) => Wrap(_Key.OpenSubKey(name));
+    public RegistryKeyEx? OpenSubKey(string name) => Wrap(Key.OpenSubKey(name));
 
-    public RegistryKeyEx? OpenSubKey(string name, bool writable) => Wrap(_Key.OpenSubKey(name, writable));
+    public RegistryKeyEx? OpenSubKey(string name, bool writable) => Wrap(Key.OpenSubKey(name, writable));
 
-    public RegistryKeyEx? OpenSubKey(string name, RegistryKeyPermissionCheck permissionCheck, RegistryRights rights) => Wrap(_Key.OpenSubKey(name, permissionCheck, rights));
+    public RegistryKeyEx? OpenSubKey(string name, RegistryKeyPermissionCheck permissionCheck, RegistryRights rights) => Wrap(Key.OpenSubKey(name, permissionCheck, rights));
 
     public RegistryKeyEx? OpenSubKey(ReadOnlySpan<char> name, RegistryKeyPermissionCheck permissionCheck, RegistryRights rights) => OpenSubKey(name.ToString(), permissionCheck, rights);
 
-    public RegistryKeyEx? CreateSubKey(string name) => Wrap(_Key.CreateSubKey(name));
+    public RegistryKeyEx? CreateSubKey(string name) => Wrap(Key.CreateSubKey(name));
 
-    public RegistryKeyEx? CreateSubKey(string name, bool writable) => Wrap(_Key.CreateSubKey(name, writable));
+    public RegistryKeyEx? CreateSubKey(string name, bool writable) => Wrap(Key.CreateSubKey(name, writable));
 
-    public RegistryKeyEx? CreateSubKey(string name, RegistryKeyPermissionCheck permissionCheck) => Wrap(_Key.CreateSubKey(name, permissionCheck));
+    public RegistryKeyEx? CreateSubKey(string name, RegistryKeyPermissionCheck permissionCheck) => Wrap(Key.CreateSubKey(name, permissionCheck));
 
-    public void DeleteSubKeyTree(string name, bool throwOnMissingSubKey) => _Key.DeleteSubKeyTree(name, throwOnMissingSubKey);
+    public void DeleteSubKeyTree(string name, bool throwOnMissingSubKey) => Key.DeleteSubKeyTree(name, throwOnMissingSubKey);
 
-    public void DeleteValue(string? name) => _Key.DeleteValue(name);
+    public void DeleteValue(string? name) => Key.DeleteValue(name);
 
-    public void DeleteValue(string? name, bool throwOnMissingValue) => _Key.DeleteValue(name, throwOnMissingValue);
+    public void DeleteValue(string? name, bool throwOnMissingValue) => Key.DeleteValue(name, throwOnMissingValue);
 
-    public RegistrySecurity GetAccessControl() => _Key.GetAccessControl();
+    /// <summary>
+    /// The key's security; an empty descriptor where the runtime's registry keeps none (Mono).
+    /// </summary>
+    public RegistrySecurity GetAccessControl()
+    {
+        try
+        {
+            return Key.GetAccessControl();
+        }
+        catch (PlatformNotSupportedException)
+        {
+            return new RegistrySecurity();
+        }
+    }
 
-    public void SetAccessControl(RegistrySecurity registrySecurity) => _Key.SetAccessControl(registrySecurity);
+    public void SetAccessControl(RegistrySecurity registrySecurity) => Key.SetAccessControl(registrySecurity);
 
-    public string[] GetSubKeyNames() => _Key.GetSubKeyNames();
+    public string[] GetSubKeyNames() => Key.GetSubKeyNames();
 
-    public IEnumerable<string> GetSubKeyNamesEnumerable() => _Key.GetSubKeyNames();
+    public IEnumerable<string> GetSubKeyNamesEnumerable() => Key.GetSubKeyNames();
 
     public KeyNameDate[] GetSubKeyNamesPlusDate()
     {
@@ -119,9 +168,9 @@ public class RegistryKeyEx : IDisposable
         }).ToArray();
     }
 
-    public string[] GetValueNames() => _Key.GetValueNames();
+    public string[] GetValueNames() => Key.GetValueNames();
 
-    public IEnumerable<string> GetValueNamesEnumerable() => _Key.GetValueNames();
+    public IEnumerable<string> GetValueNamesEnumerable() => Key.GetValueNames();
 
     /// <summary>
     /// Each value's name, kind and data size in bytes as Windows counts it (strings with their
@@ -132,7 +181,7 @@ public class RegistryKeyEx : IDisposable
         return GetValueNames().Select(name =>
         {
             var kind = GetValueKind(name, RegistryValueKindEx.Unknown);
-            object? value = _Key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            object? value = Key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
             int length = value switch
             {
                 string text => (text.Length + 1) * 2,
@@ -146,9 +195,9 @@ public class RegistryKeyEx : IDisposable
         }).ToArray();
     }
 
-    public object? GetValue(string? name) => _Key.GetValue(name);
+    public object? GetValue(string? name) => Key.GetValue(name);
 
-    public object? GetValue(string? name, object? defaultValue, RegistryValueOptions options) => _Key.GetValue(name, defaultValue, options);
+    public object? GetValue(string? name, object? defaultValue, RegistryValueOptions options) => Key.GetValue(name, defaultValue, options);
 
     /// <summary>
     /// Reads the data as stored, without expanding environment names. With bThrowOnError a
@@ -160,7 +209,7 @@ public class RegistryKeyEx : IDisposable
     {
         try
         {
-            return _Key.GetValue(name, defaultValue, options);
+            return Key.GetValue(name, defaultValue, options);
         }
         catch (Exception) when (!bThrowOnError)
         {
@@ -170,7 +219,7 @@ public class RegistryKeyEx : IDisposable
 
     public RegistryValueKindEx GetValueKind(string? name)
     {
-        var kind = _Key.GetValueKind(name);
+        var kind = Key.GetValueKind(name);
         // The runtime names kinds it does not know "Unknown"; Windows itself tells which REG_* kind
         // the value holds.
         if (kind == RegistryValueKind.Unknown && RegistryItemKey.RegQueryValueEx(this, name, out var nativeKind, out _, true) == 0)
@@ -202,7 +251,7 @@ public class RegistryKeyEx : IDisposable
             case RegistryValueKindEx.DWord:
             case RegistryValueKindEx.MultiString:
             case RegistryValueKindEx.QWord:
-                _Key.SetValue(name, value, (RegistryValueKind)kind);
+                Key.SetValue(name, value, (RegistryValueKind)kind);
                 break;
             default:
                 // Kinds the runtime cannot write go to Windows as raw bytes.
@@ -238,7 +287,7 @@ public class RegistryKeyEx : IDisposable
     {
         if (!_IsShared)
         {
-            _Key.Dispose();
+            _Key?.Dispose();
         }
     }
 

@@ -36,7 +36,7 @@ namespace RegeditSharp.Services
         static MyKeyNameDateComparer _MyKeyNameDateComparer = new MyKeyNameDateComparer(false);
         static MyKeyNameDateComparer _MyKeyNameDateComparerReverse = new MyKeyNameDateComparer(true);
 
-        public static FindResult FindNextNode(RegistryForm pRegistryForm, FindQuery pFindQuery)
+        public static FindResult FindNextNode(RegistryEditorForm pRegistryForm, FindQuery pFindQuery)
         {
             FindResult vRet = null;
 
@@ -136,7 +136,7 @@ namespace RegeditSharp.Services
                     // indexSkip is the position of the last entry already searched, and -1 means
                     // start at the beginning. With 5 hives and indexSkip 1, the slice [2..] leaves
                     // 3 entries.
-                    vAllsSubKeyPlusDate = vAllsSubKeyPlusDate[(indexSkip + 1)..];
+                    vAllsSubKeyPlusDate = vAllsSubKeyPlusDate.AsSpan(indexSkip + 1).ToArray();
                 }
             }
             else
@@ -145,7 +145,7 @@ namespace RegeditSharp.Services
                 {
                     // A subkey list passed in by the caller is assumed to be sorted already, so it
                     // is only sliced here.
-                    vAllsSubKeyPlusDate = indexSkip != -1 ? pAllSubkeys[(indexSkip + 1)..] : pAllSubkeys;
+                    vAllsSubKeyPlusDate = indexSkip != -1 ? pAllSubkeys.AsSpan(indexSkip + 1).ToArray() : pAllSubkeys;
                 }
                 else
                 {
@@ -153,7 +153,7 @@ namespace RegeditSharp.Services
                     // Sorting with the date comparer fixes the walk order so that resuming with
                     // indexSkip lands on the same entry.
                     Array.Sort(vAllsSubKeyPlusDate, vMySortDate);
-                    vAllsSubKeyPlusDate = indexSkip != -1 ? vAllsSubKeyPlusDate[(indexSkip + 1)..] : vAllsSubKeyPlusDate;
+                    vAllsSubKeyPlusDate = indexSkip != -1 ? vAllsSubKeyPlusDate.AsSpan(indexSkip + 1).ToArray() : vAllsSubKeyPlusDate;
                 }
             }
             pSearchProgression.Path = sFullPath;
@@ -253,20 +253,20 @@ namespace RegeditSharp.Services
                 Array.Reverse(vAllsSubKeyPlusDate);
                 if (indexSkip != -1)
                 {
-                    vAllsSubKeyPlusDate = vAllsSubKeyPlusDate[(indexSkip + 1)..];
+                    vAllsSubKeyPlusDate = vAllsSubKeyPlusDate.AsSpan(indexSkip + 1).ToArray();
                 }
             }
             else if (!pbIsFirstCall)
             {
                 if (pAllSubkeys != null)
                 {
-                    vAllsSubKeyPlusDate = indexSkip != -1 ? pAllSubkeys[(indexSkip + 1)..] : pAllSubkeys;
+                    vAllsSubKeyPlusDate = indexSkip != -1 ? pAllSubkeys.AsSpan(indexSkip + 1).ToArray() : pAllSubkeys;
                 }
                 else
                 {
                     vAllsSubKeyPlusDate = vReg.GetSubKeyNamesPlusDate();
                     Array.Sort(vAllsSubKeyPlusDate, vMySortDate);
-                    vAllsSubKeyPlusDate = indexSkip != -1 ? vAllsSubKeyPlusDate[(indexSkip + 1)..] : vAllsSubKeyPlusDate;
+                    vAllsSubKeyPlusDate = indexSkip != -1 ? vAllsSubKeyPlusDate.AsSpan(indexSkip + 1).ToArray() : vAllsSubKeyPlusDate;
                 }
             }
             pSearchProgression.Path = sFullPath;
@@ -370,20 +370,20 @@ namespace RegeditSharp.Services
                 vAllsSubKeyPlusDate = RegistryItemKey.CST_ListRootRegistriesWithDates(pFindQuery.ComputerName);
                 if (indexSkip != -1)
                 {
-                    vAllsSubKeyPlusDate = vAllsSubKeyPlusDate[(indexSkip + 1)..];
+                    vAllsSubKeyPlusDate = vAllsSubKeyPlusDate.AsSpan(indexSkip + 1).ToArray();
                 }
             }
             else
             {
                 if (pAllSubkeys != null)
                 {
-                    vAllsSubKeyPlusDate = indexSkip != -1 ? pAllSubkeys[(indexSkip + 1)..] : pAllSubkeys;
+                    vAllsSubKeyPlusDate = indexSkip != -1 ? pAllSubkeys.AsSpan(indexSkip + 1).ToArray() : pAllSubkeys;
                 }
                 else
                 {
                     vAllsSubKeyPlusDate = vReg.GetSubKeyNamesPlusDate();
                     Array.Sort(vAllsSubKeyPlusDate, vMySortDate);
-                    vAllsSubKeyPlusDate = indexSkip != -1 ? vAllsSubKeyPlusDate[(indexSkip + 1)..] : vAllsSubKeyPlusDate;
+                    vAllsSubKeyPlusDate = indexSkip != -1 ? vAllsSubKeyPlusDate.AsSpan(indexSkip + 1).ToArray() : vAllsSubKeyPlusDate;
                 }
             }
             pSearchProgression.Path = sFullPath;
@@ -475,7 +475,7 @@ namespace RegeditSharp.Services
             if (iIndexSelected > -1)
             {
                 // Skips everything up to and including the selected value.
-                vAllValues = vAllValues[(iIndexSelected + 1)..];
+                vAllValues = vAllValues.AsSpan(iIndexSelected + 1).ToArray();
             }
 
             // With fewer than 2 values, compares run in order with no tasks.

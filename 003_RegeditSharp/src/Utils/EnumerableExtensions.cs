@@ -38,4 +38,18 @@ internal static class EnumerableExtensions
         pool.Return(buffer);
         buffer = larger;
     }
+
+    /// <summary>
+    /// The position of the first item the predicate accepts, or -1.
+    /// </summary>
+    public static int IndexOf<T>(this IEnumerable<T> source, Func<T, bool> predicate)
+    {
+        int index = 0;
+        foreach (var item in source)
+        {
+            if (predicate(item)) return index;
+            index++;
+        }
+        return -1;
+    }
 }

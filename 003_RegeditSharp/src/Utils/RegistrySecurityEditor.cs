@@ -61,8 +61,8 @@ internal class RegistrySecurityEditor : SecurityEditor {
         return m_ResourceManager;
     }
 
-    private nint m_hWnd = nint.Zero;
-    private nint m_hWndProperty = nint.Zero;
+    private nint m_hWnd = IntPtr.Zero;
+    private nint m_hWndProperty = IntPtr.Zero;
 
     /// <summary>
     /// Order must match the PREDEFINE_KEY values, because SetCompleteName indexes this array with
@@ -120,7 +120,7 @@ internal class RegistrySecurityEditor : SecurityEditor {
         // Initialize returns a Win32 or HRESULT code, with zero meaning success; any other value
         // aborts construction.
         nint hResult = Initialize(strKeyName, strParentName, strMachineName, strPageTitle, bRemote, PredefinedKey, bReadOnly, hWnd);
-        if (hResult != nint.Zero) {
+        if (hResult != IntPtr.Zero) {
             throw new Win32Exception((int)hResult); ;
         }
     }
@@ -139,7 +139,7 @@ internal class RegistrySecurityEditor : SecurityEditor {
             throw new ArgumentNullException(nameof(strKeyName));
         } if (strMachineName == null) {
             throw new ArgumentException(nameof(strMachineName));
-        } if (hWnd == nint.Zero) {
+        } if (hWnd == IntPtr.Zero) {
             throw new ArgumentException(nameof(hWnd));
         } if (strPageTitle == null) {
             throw new ArgumentException(nameof(strPageTitle));
@@ -188,11 +188,11 @@ internal class RegistrySecurityEditor : SecurityEditor {
             return hResult;
         }
 
-        return nint.Zero;
+        return IntPtr.Zero;
     }
 
     public override nint GetAccessRight(nint pguidObjectType, SI_ACCESS_RIGHT_FLAG dwFlags, out SI_ACCESS[] ppAccess, ref uint pcAccesses, ref uint piDefaultAccess) {
-        nint hResult = nint.Zero;
+        nint hResult = IntPtr.Zero;
         ppAccess = null;
         try {
             ppAccess = siKeyAccesses;
@@ -207,7 +207,7 @@ internal class RegistrySecurityEditor : SecurityEditor {
     }
 
     public override nint GetObjectInformation(ref SI_OBJECT_INFO pObjectInfo) {
-        nint hResult = nint.Zero;
+        nint hResult = IntPtr.Zero;
         try {
             pObjectInfo.dwFlags = m_dwFlags;
             // A null module name yields the handle of the running executable, used by the dialog
@@ -233,7 +233,7 @@ internal class RegistrySecurityEditor : SecurityEditor {
         switch ((PSPCB)uMsg) {
             case PSPCB.PSPCB_RELEASE:
             {
-                m_hWndProperty = nint.Zero;
+                m_hWndProperty = IntPtr.Zero;
             }
             break;
 
@@ -243,7 +243,7 @@ internal class RegistrySecurityEditor : SecurityEditor {
             }
             break;
         }
-        return nint.Zero;
+        return IntPtr.Zero;
     }
 
     public override nint SetSecurity(SI_SECURITY_INFORMATION SecurityInformation, nint pSecurityDescriptor) {
@@ -262,7 +262,7 @@ internal class RegistrySecurityEditor : SecurityEditor {
 
     // counstructs early in ctor
     private nint SetCompleteName() {
-        nint hResult = nint.Zero;
+        nint hResult = IntPtr.Zero;
         try {
             m_strCompleteName = string.Empty;
             if (m_bRemote == true) {
@@ -395,19 +395,19 @@ internal class RegistrySecurityEditor : SecurityEditor {
     }
 
     private nint WriteObjectSecurity(string pszObject, SI_SECURITY_INFORMATION si, nint pSD) {
-        return nint.Zero;
+        return IntPtr.Zero;
     }
 
     private nint WriteObjectSecurity(RegistryKey hkey, SI_SECURITY_INFORMATION si, nint pSD) {
-        return nint.Zero;
+        return IntPtr.Zero;
     }
 
     private nint SetSubKeysSecurity(RegistryKey hkey, SI_SECURITY_INFORMATION si, nint pSD, ref bool pbNotAllApplied, bool bFirstCall) {
-        return nint.Zero;
+        return IntPtr.Zero;
     }
 
     private nint OpenKey(RegistryKeyPermissionCheck Permission, out RegistryKey pKey) {
-        nint hResult = nint.Zero;
+        nint hResult = IntPtr.Zero;
         pKey = null;
         try {
             // A null key name opens the predefined root itself; otherwise the path from

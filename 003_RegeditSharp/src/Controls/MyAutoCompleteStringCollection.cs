@@ -1,0 +1,8 @@
+namespace RegeditSharp.Controls;
+
+/// <summary>
+/// The suggestions of the path box, rebuilt as the typed path changes.
+/// </summary>
+internal class MyAutoCompleteStringCollection : AutoCompleteStringCollection
+{
+}
