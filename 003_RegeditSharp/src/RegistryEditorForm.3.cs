@@ -566,6 +566,7 @@ public partial class RegistryEditorForm
                             ShellIcon.SHGSI.SHGSI_ICON | ShellIcon.SHGSI.SHGSI_SMALLICON));
 
                         lv.SmallImageList = imgList;
+                        lv.Items.AddRange(vListViewItems);
                         lv.MultiSelect = false;
                         lv.FullRowSelect = true;
                         lv.GridLines = false;
