@@ -266,6 +266,7 @@ public partial class RegistryEditorForm
             // worker to finish.
             if (!_bIsWaitingForAvailability)
             {
+                _bIsWaitingForAvailability = true;
                 Task.Run(() =>
                 {
                     try
@@ -284,10 +285,13 @@ public partial class RegistryEditorForm
                             NodeListShowValues.Clear();
                         }
 
-                        _bIsWaitingForAvailability = false;
-                        // Recursive call on a pool thread; by now the worker is idle, so this
-                        // reaches the normal loading path below.
-                        ShowValues(nodeToShow);
+                        // Back on the UI thread, which owns the list and the worker; by now the
+                        // worker is idle, so this reaches the normal loading path below.
+                        BeginInvoke(new Action(() =>
+                        {
+                            _bIsWaitingForAvailability = false;
+                            ShowValues(nodeToShow);
+                        }));
                     }
                     catch (Exception)
                     {
@@ -295,6 +299,7 @@ public partial class RegistryEditorForm
                         {
                             NodeListShowValues.Clear();
                         }
+                        _bIsWaitingForAvailability = false;
                     }
                 });
             }

@@ -137,7 +137,6 @@ public partial class RegistryEditorForm :UserControl
     /// </summary>
     private void ExportRegedt32File(string strFileName, string strSelectedPath)
     {
-        // A missing key is reported with the file name rather than the registry path.
         using (RegeditSharp.Models.RegistryKeyEx? key = RegeditSharp.Models.RegistryItemKey.GetRegistryKey(strSelectedPath))
         {
             if (key != null)
@@ -168,7 +167,7 @@ public partial class RegistryEditorForm :UserControl
                 
             }
             else
-                throw new Exception(string.Format(Strings.IDS_EXPFILEERRINVALID, strFileName));
+                throw new Exception(string.Format(Strings.IDS_EXPFILEERRINVALID, strSelectedPath));
         }
 
     }
@@ -181,12 +180,10 @@ public partial class RegistryEditorForm :UserControl
         }
         else
         {
-            // The file name comes from the dialog rather than pFileName, so this only works when
-            // the call comes through ExportBranch.
-            if (File.Exists(exportFileDialog.FileName))
-                File.Delete(exportFileDialog.FileName);
+            if (File.Exists(pFileName))
+                File.Delete(pFileName);
 
-            using (System.IO.Stream outStream = File.OpenWrite(exportFileDialog.FileName))
+            using (System.IO.Stream outStream = File.OpenWrite(pFileName))
             {
                 RegeditSharp.ImportExport.IExport iExport = null;
 

@@ -8,17 +8,18 @@ namespace RegeditSharp.Models;
 /// <summary>
 /// Wraps a RegistryKey with the registry kinds Windows knows (RegistryValueKindEx) and handles
 /// that can be kept in tree nodes. Where the runtime has no native handle (Mono throws
-/// NotImplementedException), Handle hands out an id from a table of open keys and FromHandle
-/// resolves it.
+/// NotImplementedException), Handle hands out an id for the key's path and FromHandle opens that
+/// key again: Mono takes every open instance of a key for one, so closing any of them would end a
+/// key kept open.
 /// </summary>
 public class RegistryKeyEx : IDisposable
 {
-    private static readonly Dictionary<IntPtr, RegistryKey> s_OpenKeys = new();
+    private static readonly Dictionary<IntPtr, string> s_KeyPaths = new();
+    private static readonly Dictionary<string, IntPtr> s_Handles = new(StringComparer.OrdinalIgnoreCase);
     private static long s_LastHandle = 0x10000;
 
     private readonly RegistryKey? _Key;
-    private IntPtr _HandleId;
-    // A key resolved from the table is shared by every node and caller holding its handle.
+    // A key opened for a handle may be one that other callers use too.
     private bool _IsShared;
 
     public RegistryKeyEx(RegistryKey key)
@@ -74,32 +75,34 @@ public class RegistryKeyEx : IDisposable
             }
             catch (NotImplementedException)
             {
-                lock (s_OpenKeys)
+                lock (s_KeyPaths)
                 {
-                    if (_HandleId == IntPtr.Zero)
+                    if (!s_Handles.TryGetValue(Name, out IntPtr handle))
                     {
-                        // Windows hands out handles that allow writing wherever the user may;
-                        // the table keeps its own key, opened for writing, alive like an HKEY.
-                        _HandleId = new IntPtr(s_LastHandle += 4);
-                        s_OpenKeys[_HandleId] = RegistryItemKey.GetRegistryKey(Name, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl)?._Key ?? Key;
+                        handle = new IntPtr(s_LastHandle += 4);
+                        s_Handles[Name] = handle;
+                        s_KeyPaths[handle] = Name;
                     }
+                    return new SafeRegistryHandle(handle, false);
                 }
-                return new SafeRegistryHandle(_HandleId, false);
             }
         }
     }
 
     public static RegistryKeyEx FromHandle(SafeRegistryHandle handle)
     {
-        lock (s_OpenKeys)
+        string? path;
+        lock (s_KeyPaths)
         {
-            if (s_OpenKeys.TryGetValue(handle.DangerousGetHandle(), out var key))
-            {
-                // The table keeps the key; a wrapper that owns the handle must not close it
-                // through advapi32 when it is collected.
-                GC.SuppressFinalize(handle);
-                return new RegistryKeyEx(key) { _IsShared = true };
-            }
+            s_KeyPaths.TryGetValue(handle.DangerousGetHandle(), out path);
+        }
+        if (path is not null)
+        {
+            // The id names a path; a wrapper that owns the handle must not close it through
+            // advapi32 when it is collected. Windows hands out handles that allow writing wherever
+            // the user may.
+            GC.SuppressFinalize(handle);
+            return new RegistryKeyEx(RegistryItemKey.GetRegistryKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl)?._Key!) { _IsShared = true };
         }
         try
         {
@@ -283,9 +286,16 @@ public class RegistryKeyEx : IDisposable
         return null;
     }
 
+    /// <summary>
+    /// Mono takes every open instance of a key for one: closing any of them ends the others and
+    /// makes the key be read again from disk (where it loses empty values), so on Mono keys stay
+    /// open, once per path.
+    /// </summary>
+    private static readonly bool s_IsKeyOneInstance = Type.GetType("Mono.Runtime") is not null;
+
     public void Dispose()
     {
-        if (!_IsShared)
+        if (!_IsShared && !s_IsKeyOneInstance)
         {
             _Key?.Dispose();
         }
