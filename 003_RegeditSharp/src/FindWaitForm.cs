@@ -35,9 +35,38 @@ public class FindWaitForm : Form
         Controls.AddRange([cancel, new ProgressBar { Dock = DockStyle.Top, Style = ProgressBarStyle.Marquee }, _Path]);
         Shown += async (sender, e) =>
         {
-            FindResult = await Task.Run(() => Search(progress => BeginInvoke(new Action(() => _Path.Text = progress.Path))));
-            Close();
+            if (_Results is null)
+            {
+                FindResult = await Task.Run(() => Search(progress => BeginInvoke(new Action(() => _Path.Text = progress.Path))));
+                Close();
+                return;
+            }
+            await Task.Run(() => SearchService.SearchRecursiveNoStop(new SearchService.SearchProgression(), _IsRoot, true, _Key, null, null, -1, _IsRoot ? null : _Query.FullPath, _Query, _Cancel.Token,
+                progress => BeginInvoke(new Action(() => _Path.Text = progress.Path)),
+                result => BeginInvoke(new Action(() => _Results.Items.Add(new ListViewItem([result.PathNode, result.Value ?? string.Empty]) { Tag = result })))));
+            Controls.OfType<ProgressBar>().First().Visible = false;
+            _Path.Text = string.Format(Strings.FindAllDone, _Results.Items.Count);
+            cancel.Text = Strings.Close;
+            cancel.Click += (sender2, e2) => Close();
         };
+    }
+
+    private readonly ListView? _Results;
+
+    /// <summary>
+    /// Lists every match below the key (below the hives from the computer), as they are found;
+    /// a double-click opens one.
+    /// </summary>
+    public FindWaitForm(RegistryKeyEx? key, bool isRoot, FindQuery query, Action<FindResult> open) : this(key, isRoot, query)
+    {
+        FormBorderStyle = FormBorderStyle.Sizable;
+        ClientSize = new Size(600, 400);
+        _Results = new ListView { Name = "ResultsList", Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
+        _Results.Columns.Add(Strings.Key, 380);
+        _Results.Columns.Add(Strings.ValueName, 180);
+        _Results.DoubleClick += (sender, e) => { if (_Results.FocusedItem?.Tag is FindResult result) open(result); };
+        Controls.Add(_Results);
+        _Results.BringToFront();
     }
 
     public FindResult? FindResult { get; private set; }

@@ -1,6 +1,9 @@
 using RegeditSharp.Controls;
+using System.Globalization;
 using RegeditSharp.Models;
+using RegeditSharp.Renderers;
 using RegeditSharp.Resources;
+using RegeditSharp.Services;
 using RegeditSharp.Shared;
 using RegeditSharp.Utils;
 
@@ -18,6 +21,11 @@ public partial class MainFormMDI : Form
     private readonly ToolStripMenuItem _FavoritesMenu;
     // Read from the values worker threads, so it is replaced whole, never changed in place.
     private volatile HashSet<string> _Favorites = new(StringComparer.OrdinalIgnoreCase);
+    private readonly MyToolStripThemeRenderer _Renderer = new();
+    private readonly List<ToolStripMenuItem> _ThemeItems = new();
+    private readonly List<ToolStripMenuItem> _LanguageItems = new();
+    private FindQuery? _FindQuery;
+    private FIND_OPTIONS _FindOptions = FIND_OPTIONS.FIND_KEYS | FIND_OPTIONS.FIND_VALUES | FIND_OPTIONS.FIND_DATA;
 
     public MainFormMDI()
     {
@@ -35,32 +43,64 @@ public partial class MainFormMDI : Form
             Item("MenuImport", Keys.None, async () => await Editor?.ImportBranch(Editor.SelectedPath)!),
             Item("MenuExport", Keys.None, async () => await Editor?.ExportBranch(Editor.SelectedPath)!),
             new ToolStripSeparator(),
+            Item("MenuConnectNetwork", Keys.None, ConnectNetworkRegistry),
+            new ToolStripSeparator(),
             Item("MenuExit", Keys.None, Close));
         _DeleteItem = Item("Delete", Keys.Delete, () => Editor?.DeleteNode(Editor.TreeView, Editor.SelectedNode));
-        var edit = Menu("MenuEdit", _DeleteItem);
+        var edit = Menu("MenuEdit", _DeleteItem,
+            Item("Permissions", Keys.None, () => Editor?.InvokeSecurityEditor(Editor.SelectedNode)),
+            new ToolStripSeparator(),
+            Item("MenuFind", Keys.Control | Keys.F, ShowFind),
+            Item("MenuFindNext", Keys.F3, () => FindNext(false)),
+            Item("MenuFindPrevious", Keys.Shift | Keys.F3, () => FindNext(true)));
+        foreach (var theme in new[] { ThemeUtils.Theme.None, ThemeUtils.Theme.Light, ThemeUtils.Theme.Dark })
+            _ThemeItems.Add(Item("Theme" + theme, Keys.None, () => { ThemeUtils.ForcedAppTheme = theme; ApplyTheme(); }));
+        foreach (var culture in ResourcesUtils.GetAvailableCultures<Strings>())
+            _LanguageItems.Add(new ToolStripMenuItem(culture.NativeName, null, (sender, e) => SetLanguage(culture)) { Tag = culture });
+        var enhancements = Enum.GetValues(typeof(EnhancementsRegistry)).Cast<EnhancementsRegistry>().Where(a => a is not EnhancementsRegistry.None and not EnhancementsRegistry.All)
+            .Select(flag => Item("Enhancement" + flag, Keys.None, () => { EnhancementsRegistry ^= flag; RegistryItemKey.SetEnhancement(EnhancementsRegistry); RefreshEnhancements(); })).ToArray();
         var view = Menu("MenuView",
             Item("MenuRefresh", Keys.F5, () => Editor?.RefreshAll()),
-            Item("MenuAddressBar", Keys.Control | Keys.L, () => Editor?.FocusAddressBar()));
+            Item("MenuAddressBar", Keys.Control | Keys.L, () => Editor?.FocusAddressBar()),
+            new ToolStripSeparator(),
+            Menu("MenuTheme", _ThemeItems.ToArray()),
+            Menu("MenuLanguage", _LanguageItems.ToArray()),
+            Item("MenuFont", Keys.None, ChooseFont),
+            _EnhancementsMenu = Menu("MenuEnhancements", enhancements));
         var go = Menu("MenuGo",
             Item("IDS_PREVIOUS", Keys.None, () => Editor?.NodeGoToPrevious()),
             Item("IDS_NEXT", Keys.None, () => Editor?.NodeGoToNext()),
             Item("IDS_PARENT", Keys.None, () => Editor?.NodeGoToTop()));
         _FavoritesMenu = Menu("MenuFavorites");
-        _Menu.Items.AddRange([file, edit, view, go, _FavoritesMenu]);
+        _Menu.Items.AddRange([file, edit, view, go, _FavoritesMenu, Menu("MenuHelp", Item("MenuCheckUpdates", Keys.None, CheckForUpdates))]);
+        _Menu.Renderer = _Renderer;
         _Texts.EndInit();
 
         Controls.Add(_Tabs);
         Controls.Add(_Menu);
         MainMenuStrip = _Menu;
         LoadFavorites();
+        RefreshEnhancements();
+        if (RegistryItemKey.GetLastWindowPosition() is { } position)
+        {
+            StartPosition = FormStartPosition.Manual;
+            Bounds = position.Bounds;
+            WindowState = position.State;
+        }
 
         Load += (sender, e) =>
         {
+            ApplyTheme();
+            UpdateLanguageItems();
             var lastKeys = RegistryItemKey.GetLastOpenedKeys()?.Where(a => !string.IsNullOrEmpty(a)).ToArray();
             foreach (var path in lastKeys is { Length: > 0 } ? lastKeys : [Constants.Computer])
                 OpenNewTab(path, _Tabs.TabCount == 0);
         };
-        FormClosing += (sender, e) => RegistryItemKey.SetLastOpenedKeys(Editors.Select(a => a.SelectedPath).ToArray());
+        FormClosing += (sender, e) =>
+        {
+            RegistryItemKey.SetLastOpenedKeys(Editors.Select(a => a.SelectedPath).ToArray());
+            RegistryItemKey.SetLastWindowPosition(new RegistryItemKey.LastWindowPosition(this));
+        };
     }
 
     private ToolStripMenuItem Menu(string key, params ToolStripItem[] items)
@@ -98,7 +138,9 @@ public partial class MainFormMDI : Form
         page.Controls.Add(editor);
         _Tabs.TabPages.Add(page);
         if (select) _Tabs.SelectedTab = page;
-        editor.SetRegistryPath(string.IsNullOrEmpty(fullPath) ? Constants.Computer : fullPath!);
+        editor.SetFont(RegistryItemKey.GetFont());
+        // A key gone since, or a network computer of the last session, opens the computer.
+        if (!editor.SetRegistryPath(string.IsNullOrEmpty(fullPath) ? Constants.Computer : fullPath!)) editor.SetRegistryPath(Constants.Computer);
     }
 
     private void CloseTab()
@@ -132,5 +174,149 @@ public partial class MainFormMDI : Form
     public void SetDeleteStripEnabled(bool enabled)
     {
         _DeleteItem.Enabled = enabled;
+    }
+
+    private readonly ToolStripMenuItem _EnhancementsMenu;
+
+    private void RefreshEnhancements()
+    {
+        foreach (ToolStripMenuItem item in _EnhancementsMenu.DropDownItems)
+            item.Checked = EnhancementsRegistry.HasFlag((EnhancementsRegistry)Enum.Parse(typeof(EnhancementsRegistry), _Texts.GetText_ResourceKey(item)!.Substring("Enhancement".Length)));
+        foreach (var editor in Editors) editor.TreeView.Invalidate();
+    }
+
+    /// <summary>
+    /// The saved theme (the system's when none is), on the menus, the title bar and every tab.
+    /// </summary>
+    private void ApplyTheme()
+    {
+        var theme = ThemeUtils.CurrentTheme;
+        foreach (var item in _ThemeItems) item.Checked = _Texts.GetText_ResourceKey(item) == "Theme" + ThemeUtils.ForcedAppTheme;
+        _Renderer.SetTheme(theme);
+        _Menu.SetTheme(theme);
+        _Menu.BackColor = ThemeUtils.GetColor(theme, SystemColors.Control, Constants.WindowDark);
+        _Tabs.BackColor = ThemeUtils.GetColor(theme, SystemColors.Control, Constants.TabControlDark);
+        ThemeUtils.UseImmersiveDarkMode(Handle, theme == ThemeUtils.Theme.Dark);
+        foreach (var editor in Editors) editor.SetTheme(theme);
+        _Menu.Invalidate();
+    }
+
+    /// <summary>
+    /// Shows the window and every tab in the language chosen, which the next start keeps.
+    /// </summary>
+    private void SetLanguage(CultureInfo culture)
+    {
+        ResourcesUtils.CurrentUICulture = culture;
+        RegistryItemKey.SetCultureInfo(culture);
+        _Texts.EndInit();
+        Text = Strings.WindowTitle;
+        foreach (var editor in Editors) editor.UpdateLanguage();
+        UpdateLanguageItems();
+    }
+
+    private void UpdateLanguageItems()
+    {
+        foreach (var item in _LanguageItems)
+            item.Checked = ((CultureInfo)item.Tag).TwoLetterISOLanguageName == (CultureInfo.CurrentUICulture.Equals(CultureInfo.InvariantCulture) ? "en" : CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
+    }
+
+    private void ChooseFont()
+    {
+        using var dialog = new FontDialog { Font = Editor?.TreeView.Font ?? Font };
+        if (dialog.ShowDialog(this) != DialogResult.OK) return;
+        RegistryItemKey.SetFont(dialog.Font);
+        foreach (var editor in Editors) editor.SetFont(dialog.Font);
+    }
+
+    private void ConnectNetworkRegistry()
+    {
+        using var form = new NetworkRegistryForm();
+        if (form.ShowDialog(this) != DialogResult.OK || string.IsNullOrEmpty(form.ComputerName) || Editor is null) return;
+        try
+        {
+            Editor.AddNetworkRegistry(form.ComputerName);
+        }
+        catch (ArgumentException ex)
+        {
+            MessageBox.Show(this, ex.Message, Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+    }
+
+    private void ShowFind()
+    {
+        using var form = new FindForm(_FindQuery?.Search, _FindOptions);
+        if (form.ShowDialog(this) != DialogResult.OK || string.IsNullOrEmpty(form.Search)) return;
+        _FindOptions = form.FindOptions;
+        _FindQuery = new FindQuery { Search = form.Search, FindTypes = FIND_TYPES.ALL };
+        FindNext(false, form.IsFindAll);
+    }
+
+    /// <summary>
+    /// Finds the next (or previous) match from the selected key and value, and selects it; or
+    /// lists all the matches below the selected key.
+    /// </summary>
+    private void FindNext(bool backward, bool all = false)
+    {
+        if (_FindQuery is null)
+        {
+            ShowFind();
+            return;
+        }
+        if (Editor is not RegistryEditorForm editor || editor.SelectedNode is not MyVirtualTreeNode node) return;
+        node.LoadItem(editor.TreeView);
+        _FindQuery.FindOptions = _FindOptions | (backward ? FIND_OPTIONS.FIND_BACKWARD : 0);
+        _FindQuery.IsPreviousSearch = false;
+        _FindQuery.SelectedNode = node;
+        _FindQuery.FullPath = node.GetFullPath(editor.TreeView, false);
+        _FindQuery.ComputerName = editor.GetComputerName(node);
+        Action<FindResult> open = result => editor.SetRegistryPath(result.Value is null ? result.PathNode : $"{result.PathNode}\0{result.Value}");
+        if (all)
+        {
+            bool isRoot = node._hitem == editor._RootNodeComputer._hitem || editor._RootNetworkNodeComputers.Values.Any(a => a._hitem == node._hitem);
+            new FindWaitForm(isRoot ? null : RegistryItemKey.GetRegistryKey(_FindQuery.FullPath), isRoot, _FindQuery, open).Show(this);
+            return;
+        }
+        var result = SearchService.FindNextNode(editor, _FindQuery);
+        if (result is null)
+            MessageBox.Show(this, Strings.FindNothing, Strings.FindTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        else if (result.IsFoundInCurrentValues)
+            editor.SelectValue(result.Value);
+        else
+            open(result);
+    }
+
+    private async void CheckForUpdates()
+    {
+        var last = await AutoUpdateService.GetLastVersionAvailableAsync();
+        if (last is null || new Version(last.Version) <= AutoUpdateService.CurrentVersion)
+        {
+            MessageBox.Show(this, Strings.UpdateNone, Strings.MenuCheckUpdates, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            return;
+        }
+        if (MessageBox.Show(this, string.Format(Strings.UpdateAvailable, last.Version), Strings.MenuCheckUpdates, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return;
+        var download = await AutoUpdateService.GetUpdateStreamAsync(last);
+        try
+        {
+            using var stream = download.Item1 ?? throw new IOException(Strings.UpdateFailed);
+            // An installed copy runs the new installer; a portable one is replaced, its old file
+            // removed at the next start (AutoUpdateService.CleanOldExe).
+            bool isMSI = AutoUpdateService.IsCurrentAppInstanceIsMSI;
+            string exe = typeof(Program).Assembly.Location;
+            string target = isMSI ? Path.Combine(Path.GetTempPath(), Path.GetFileName(last.Installer)) : exe + ".new";
+            using (var file = File.Create(target)) await stream.CopyToAsync(file);
+            if (isMSI)
+            {
+                System.Diagnostics.Process.Start(target);
+                return;
+            }
+            File.Delete(exe + ".old");
+            File.Move(exe, exe + ".old");
+            File.Move(target, exe);
+            MessageBox.Show(this, Strings.UpdateDone, Strings.MenuCheckUpdates, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(this, ex.Message, Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
     }
 }

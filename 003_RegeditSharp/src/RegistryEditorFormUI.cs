@@ -281,8 +281,9 @@ public partial class RegistryEditorForm : UserControl
 
             nint localmachine = _RootNodeComputer._hitem;
             // When the first child at this level is the local computer node, index 0 is taken
-            // without comparing names. This is what lets the inserted computer segment match.
-            Int32 iResult = localmachine == schildren?.FirstOrDefault()?._hitem ? 0 : arrnames.IndexOf(a => string.Equals(a, sPart, StringComparison.OrdinalIgnoreCase));
+            // without comparing names, unless the segment names a network computer. This is what
+            // lets the inserted computer segment match.
+            Int32 iResult = localmachine == schildren?.FirstOrDefault()?._hitem && !arrNeteworkpath.Contains(sPart, StringComparer.OrdinalIgnoreCase) ? 0 : arrnames.IndexOf(a => string.Equals(a, sPart, StringComparison.OrdinalIgnoreCase));
 
             if (iResult >= 0)
             {

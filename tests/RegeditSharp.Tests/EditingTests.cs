@@ -157,7 +157,7 @@ public class EditingTests : UiTest
             Row("Starred").Checked = true;
             Assert.True(Row("Starred").Checked);
             TypePath(@"HKEY_LOCAL_MACHINE");
-            var favorites = Field<MenuStrip>(Window, "_Menu").Items.Cast<ToolStripMenuItem>().Last();
+            var favorites = Field<ToolStripMenuItem>(Window, "_FavoritesMenu");
             var item = favorites.DropDownItems.Cast<ToolStripItem>().Single(a => a.Text == "My value");
             item.PerformClick();
             WaitForValues();

@@ -37,11 +37,11 @@ public class RegistryItemKeyTests : ScratchTest
         RegistryItemKey.SetCultureInfo(null);
         Assert.Equal(CultureInfo.CurrentUICulture, RegistryItemKey.GetCultureInfo());
 
-        RegistryItemKey.SetFont(new Font(FontFamily.GenericSansSerif, 12f, FontStyle.Italic));
+        RegistryItemKey.SetFont(new Font(FontFamily.GenericSansSerif, 12.5f, FontStyle.Italic));
         using (var font = RegistryItemKey.GetFont())
         {
             Assert.Equal(FontFamily.GenericSansSerif.Name, font.FontFamily.Name);
-            Assert.Equal(12f, font.Size);
+            Assert.Equal(12.5f, font.Size);
             Assert.True(font.Italic);
         }
 
@@ -56,5 +56,8 @@ public class RegistryItemKeyTests : ScratchTest
         Assert.Equal(EnhancementsRegistry.All, RegistryItemKey.GetEnhancement());
         RegistryItemKey.SetEnhancement(EnhancementsRegistry.ShowSID | EnhancementsRegistry.ShowDate);
         Assert.Equal(EnhancementsRegistry.ShowSID | EnhancementsRegistry.ShowDate, RegistryItemKey.GetEnhancement());
+        // The windows of the other tests open with the default font, place and enhancements.
+        Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Regedit", false);
+        Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Applets\Nortalor", false);
     }
 }

@@ -83,7 +83,7 @@ public abstract class UiTest : ScratchTest
         var answered = new HashSet<Form>();
         timer.Tick += (sender, e) =>
         {
-            var form = Application.OpenForms.OfType<T>().FirstOrDefault(a => a.Visible && !answered.Contains(a));
+            var form = Application.OpenForms.OfType<T>().FirstOrDefault(a => a.Visible && a is not MainFormMDI && !answered.Contains(a));
             if (form is null) return;
             answered.Add(form);
             pending.Dequeue()(form);

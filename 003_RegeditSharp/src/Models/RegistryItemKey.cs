@@ -745,9 +745,9 @@ namespace RegeditSharp.Models
                         // GetFont returns null.
                         int piFontItalic = (int)subKey.GetValue("FontItalic", 0);
                         int piFontSize = (int)subKey.GetValue("FontSize", 0);
-                        // Integer division drops the tenths, so a stored 97 gives a 9pt font. The
-                        // stored weight is not read back.
-                        retVal = new Font(psFontFamilyName, piFontSize / 10, piFontItalic > 0 ? FontStyle.Italic : FontStyle.Regular);
+                        // The size is kept in tenths, so a stored 97 gives a 9.7pt font. The stored
+                        // weight is not read back.
+                        retVal = new Font(psFontFamilyName, piFontSize / 10f, piFontItalic > 0 ? FontStyle.Italic : FontStyle.Regular);
                     }
                 }
             }
@@ -1058,9 +1058,12 @@ namespace RegeditSharp.Models
             // A remote handle cannot go through the public FromHandle, so the non-public
             // RegistryKey constructor whose parameter names contain "remote" is invoked by
             // reflection. The argument order must match that constructor: handle, writable, system
-            // key, remote key, perf data, view.
-            return new RegistryKeyEx(typeof(RegistryKey).GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic)
-                .FirstOrDefault(a => a.GetParameters()?.Any(c => c.Name.Contains("remote")) == true)
+            // key, remote key, perf data, view. Mono's RegistryKey has none such, and the handle is
+            // then looked up like a local one.
+            var remoteConstructor = typeof(RegistryKey).GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic)
+                .FirstOrDefault(a => a.GetParameters()?.Any(c => c.Name.Contains("remote")) == true && a.GetParameters().Length == 6);
+            if (remoteConstructor is null) return RegistryKeyEx.FromHandle(handle);
+            return new RegistryKeyEx(remoteConstructor
                 .Invoke(new object[] { handle, /*writable*/true,  /*systemkey*/false, /*remoteKey*/true,  /*isPerfData*/false, RegistryView.Default }) as RegistryKey);
         }
 

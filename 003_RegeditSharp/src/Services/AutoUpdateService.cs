@@ -13,8 +13,8 @@ namespace RegeditSharp.Services;
 
 public class AutoUpdateService
 {
-    private const string URL_BASE = "https://nortalor-updates.example/";
-    private const string URL_DEF = $"{URL_BASE}version.php";
+    private static string URL_BASE => Properties.Settings.Default.UpdateBaseUrl;
+    private static string URL_DEF => $"{URL_BASE}version.php";
         
     public static Version CurrentVersion => typeof(AutoUpdateService).Assembly.GetName().Version;
 
@@ -47,7 +47,7 @@ public class AutoUpdateService
     {
         try
         {
-            string vOldFileName = System.Diagnostics.Process.GetCurrentProcess()?.MainModule?.FileName + ".old";
+            string vOldFileName = typeof(AutoUpdateService).Assembly.Location + ".old";
             if (System.IO.File.Exists(vOldFileName)) System.IO.File.Delete(vOldFileName);
         }
         catch (Exception) { }

@@ -51,9 +51,7 @@ internal static class ThemeUtils
 		set
 		{
 			var pTheme = value;
-			// The key is opened but never created; if it is absent, the setter silently does
-			// nothing.
-			using var key = RegistryKeyEx.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Applets\Regedit", true);
+			using var key = RegistryKeyEx.CurrentUser.OpenOrCreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Applets\Regedit", true);
 			{
 				if (key is null) return;
 				switch (pTheme)
