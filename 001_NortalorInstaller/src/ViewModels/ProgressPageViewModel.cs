@@ -362,11 +362,11 @@ namespace Nortalor.Installer.ViewModels
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_RMFILESINUSE:
                     {
-                        // The low bits hold Win32 MB_ button flags, cast straight to WPF buttons,
-                        // and the result is returned as the installer reply.
+                        // The low bits hold Win32 MB_ button flags, whose button set is cast to WPF
+                        // buttons, and the result is returned as the installer reply.
                         retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
                                                              LocalizedStrings.Instance["APP_TITLE"],
-                                                             (MessageBoxButton)messageValue,
+                                                             (MessageBoxButton)(messageValue & 0x0F),
                                                              MessageBoxImage.Question);
                         break;
                     }
@@ -384,7 +384,7 @@ namespace Nortalor.Installer.ViewModels
                     {
                         retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
                                                              LocalizedStrings.Instance["APP_TITLE"],
-                                                             (MessageBoxButton)messageValue);
+                                                             (MessageBoxButton)(messageValue & 0x0F));
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_USER:
@@ -392,7 +392,7 @@ namespace Nortalor.Installer.ViewModels
                         retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
                                                              LocalizedStrings.Instance["APP_TITLE"],
                                                              MessageBoxButton.OK,
-                                                             (MessageBoxImage)(messageValue | 0x00000040));
+                                                             (MessageBoxImage)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000040));
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_FATALEXIT:
@@ -400,7 +400,7 @@ namespace Nortalor.Installer.ViewModels
                         retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
                                                              LocalizedStrings.Instance["ERROR"],
                                                              MessageBoxButton.OK,
-                                                             (MessageBoxImage)(messageValue | 0x00000040));
+                                                             (MessageBoxImage)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000040));
 
                         break;
                     }
@@ -409,7 +409,7 @@ namespace Nortalor.Installer.ViewModels
                         retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
                                                              LocalizedStrings.Instance["ERROR"],
                                                              MessageBoxButton.OK,
-                                                             (MessageBoxImage)(messageValue | 0x00000010));
+                                                             (MessageBoxImage)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000010));
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_WARNING:
@@ -418,7 +418,7 @@ namespace Nortalor.Installer.ViewModels
                         retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
                                                              LocalizedStrings.Instance["WARNING"],
                                                              MessageBoxButton.OK,
-                                                             (MessageBoxImage)(messageValue | 0x00000030));
+                                                             (MessageBoxImage)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000030));
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_ACTIONSTART:
@@ -620,7 +620,7 @@ namespace Nortalor.Installer.ViewModels
         /// <summary>
         /// Blocks until the process exits and returns its exit code.
         /// </summary>
-        public async Task<int> LaunchProcess(string psFileNameExe, string psArguments)
+        public async Task<int> LaunchProcess(string psFileNameExe, string psArguments = null)
         {
             var vProc = Process.Start(new ProcessStartInfo
             {

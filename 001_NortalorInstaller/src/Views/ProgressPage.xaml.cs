@@ -90,12 +90,14 @@ namespace Nortalor.Installer.Views {
           Dispatcher.Invoke(async () => {
             await Task.Delay(500); // let time to progress bar to achieve anim
 
-            EndPageViewModel endPageViewModel = (EndPageViewModel)((EndPage)null)?.DataContext;
+            EndPage endPage = new EndPage(viewModel.Install);
+            EndPageViewModel endPageViewModel = (EndPageViewModel)endPage.DataContext;
 
             if (!viewModel.Install.IsMaintenance) {
-              endPageViewModel.LaunchCommand.Execute(null);
+              // Once the end page has replaced this one, whose Closing handler refuses to close.
+              endPage.Loaded += (sender, e) => endPageViewModel.LaunchCommand.Execute(null);
             }
-            viewModel.Navigation.Navigate(new EndPage(viewModel.Install));
+            viewModel.Navigation.Navigate(endPage);
           });
         }
       } catch (Utils.MSIException ex) {

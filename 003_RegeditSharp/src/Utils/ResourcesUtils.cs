@@ -1,4 +1,7 @@
+using System;
 using System.Globalization;
+using System.IO;
+using System.Reflection;
 
 namespace RegeditSharp.Utils;
 /// <summary>
@@ -40,5 +43,24 @@ internal class ResourcesUtils {
         var languages = new string[] { "en", "fr" };
 
         return languages.Select(lang => new CultureInfo(lang));
+    }
+
+    /// <summary>
+    /// The assembly whose embedded resources GetResourceStream reads.
+    /// </summary>
+    public enum ResourcesAssembly { Entry, Executing, Calling }
+
+    /// <summary>
+    /// The embedded resource whose name ends with resourceName (a file name such as
+    /// "setup.msi"), or null when the assembly holds none.
+    /// </summary>
+    public static Stream GetResourceStream(ResourcesAssembly pAssembly, string resourceName) {
+        Assembly source = pAssembly switch {
+            ResourcesAssembly.Entry => Assembly.GetEntryAssembly(),
+            ResourcesAssembly.Executing => typeof(ResourcesUtils).Assembly,
+            _ => Assembly.GetCallingAssembly()
+        };
+        string name = source.GetManifestResourceNames().FirstOrDefault(a => a.EndsWith(resourceName, StringComparison.OrdinalIgnoreCase));
+        return name is null ? null : source.GetManifestResourceStream(name);
     }
 }
