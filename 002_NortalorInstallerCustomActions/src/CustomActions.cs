@@ -52,7 +52,7 @@ namespace Nortalor.Installer.CustomActions
     }
 
     [RunInstaller(true)]
-    public class CustomActions : Installer
+    public class CustomActions : System.Configuration.Install.Installer
     {
         private static InstallContext StaticContext;
 

@@ -101,6 +101,76 @@ LONG RegSaveKey(void *key, const WCHAR *file, void *security) { return ERROR_PRI
 LONG RegLoadKey(void *key, const WCHAR *subKey, const WCHAR *file) { return ERROR_PRIVILEGE_NOT_HELD; }
 LONG RegUnLoadKey(void *key, const WCHAR *subKey) { return ERROR_PRIVILEGE_NOT_HELD; }
 
+/*
+ * wtsapi32, kernel32 and advapi32 for the custom actions: the signed-in user is the one user that
+ * runs here. Its token is its user id plus one; its SID is that of a Unix user, S-1-22-1-<uid>;
+ * a program started as that user is started as this process's user.
+ */
+#define TokenUser 1
+
+UINT WTSGetActiveConsoleSessionId(void) { return 1; }
+BOOL WTSQueryUserToken(UINT session, void **token) { *token = (void *)(uintptr_t)(getuid() + 1); return 1; }
+
+BOOL GetTokenInformation(void *token, UINT infoClass, void *info, UINT length, UINT *returned)
+{
+    /* TOKEN_USER (the SID's address and its attributes), then the SID itself. */
+    size_t head = 2 * sizeof(void *);
+    uint32_t uid = (uint32_t)((uintptr_t)token - 1);
+    uint8_t sid[16] = { 1, 2, 0, 0, 0, 0, 0, 22, 1, 0, 0, 0 };
+    *returned = (UINT)(head + sizeof sid);
+    if (infoClass != TokenUser || !token) { errno = 87; /* ERROR_INVALID_PARAMETER */ return 0; }
+    if (length < *returned) { errno = 122; /* ERROR_INSUFFICIENT_BUFFER */ return 0; }
+    memcpy(sid + 12, &uid, sizeof uid);
+    memcpy((uint8_t *)info + head, sid, sizeof sid);
+    *(void **)info = (uint8_t *)info + head;
+    *(UINT *)((uint8_t *)info + sizeof(void *)) = 0;
+    return 1;
+}
+
+/* UTF-16 to a new UTF-8 string. */
+static char *utf8(const WCHAR *text)
+{
+    size_t length = 0, out = 0;
+    while (text[length]) length++;
+    char *result = malloc(length * 3 + 1);
+    for (size_t i = 0; i < length; i++)
+    {
+        uint32_t c = text[i];
+        if (c >= 0xD800 && c < 0xDC00 && i + 1 < length) c = 0x10000 + ((c - 0xD800) << 10) + (text[++i] - 0xDC00);
+        if (c < 0x80) result[out++] = (char)c;
+        else if (c < 0x800) { result[out++] = (char)(0xC0 | c >> 6); result[out++] = (char)(0x80 | (c & 0x3F)); }
+        else if (c < 0x10000) { result[out++] = (char)(0xE0 | c >> 12); result[out++] = (char)(0x80 | (c >> 6 & 0x3F)); result[out++] = (char)(0x80 | (c & 0x3F)); }
+        else { result[out++] = (char)(0xF0 | c >> 18); result[out++] = (char)(0x80 | (c >> 12 & 0x3F)); result[out++] = (char)(0x80 | (c >> 6 & 0x3F)); result[out++] = (char)(0x80 | (c & 0x3F)); }
+    }
+    result[out] = 0;
+    return result;
+}
+
+typedef struct { void *process, *thread; UINT processId, threadId; } PROCESS_INFORMATION;
+
+BOOL CreateProcessAsUserW(void *token, const WCHAR *application, WCHAR *commandLine, void *processAttributes, void *threadAttributes,
+    BOOL inheritHandles, UINT flags, void *environment, const WCHAR *directory, void *startupInfo, PROCESS_INFORMATION *info)
+{
+    if (!token || !application) { errno = 87; return 0; }
+    char *path = utf8(application), *folder = directory ? utf8(directory) : NULL;
+    if (access(path, X_OK) != 0) { free(path); free(folder); errno = 2; /* ERROR_FILE_NOT_FOUND */ return 0; }
+    pid_t pid = fork();
+    if (pid == 0)
+    {
+        if (folder && chdir(folder) != 0) _exit(126);
+        execl(path, path, (char *)NULL);
+        _exit(127);
+    }
+    free(path);
+    free(folder);
+    if (pid < 0) { errno = 8; /* ERROR_NOT_ENOUGH_MEMORY */ return 0; }
+    info->process = (void *)(intptr_t)pid;
+    info->thread = NULL;
+    info->processId = (UINT)pid;
+    info->threadId = 0;
+    return 1;
+}
+
 /* Mono's embedding API, found in the running process. */
 static void *mono(const char *name) { return dlsym(RTLD_DEFAULT, name); }
 
