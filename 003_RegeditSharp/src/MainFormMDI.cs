@@ -54,11 +54,11 @@ public partial class MainFormMDI : Form
             Item("MenuFindNext", Keys.F3, () => FindNext(false)),
             Item("MenuFindPrevious", Keys.Shift | Keys.F3, () => FindNext(true)));
         foreach (var theme in new[] { ThemeUtils.Theme.None, ThemeUtils.Theme.Light, ThemeUtils.Theme.Dark })
-            _ThemeItems.Add(Item("Theme" + theme, Keys.None, () => { ThemeUtils.ForcedAppTheme = theme; ApplyTheme(); }));
+            _ThemeItems.Add(Item("Theme" + theme, Keys.None, () => { ThemeUtils.ForcedAppTheme = theme; ApplyTheme(); }, theme));
         foreach (var culture in ResourcesUtils.GetAvailableCultures<Strings>())
             _LanguageItems.Add(new ToolStripMenuItem(culture.NativeName, null, (sender, e) => SetLanguage(culture)) { Tag = culture });
         var enhancements = Enum.GetValues(typeof(EnhancementsRegistry)).Cast<EnhancementsRegistry>().Where(a => a is not EnhancementsRegistry.None and not EnhancementsRegistry.All)
-            .Select(flag => Item("Enhancement" + flag, Keys.None, () => { EnhancementsRegistry ^= flag; RegistryItemKey.SetEnhancement(EnhancementsRegistry); RefreshEnhancements(); })).ToArray();
+            .Select(flag => Item("Enhancement" + flag, Keys.None, () => { EnhancementsRegistry ^= flag; RegistryItemKey.SetEnhancement(EnhancementsRegistry); RefreshEnhancements(); }, flag)).ToArray();
         var view = Menu("MenuView",
             Item("MenuRefresh", Keys.F5, () => Editor?.RefreshAll()),
             Item("MenuAddressBar", Keys.Control | Keys.L, () => Editor?.FocusAddressBar()),
@@ -111,9 +111,9 @@ public partial class MainFormMDI : Form
         return menu;
     }
 
-    private ToolStripMenuItem Item(string key, Keys shortcut, Action action)
+    private ToolStripMenuItem Item(string key, Keys shortcut, Action action, object? tag = null)
     {
-        var item = new ToolStripMenuItem { ShortcutKeys = shortcut };
+        var item = new ToolStripMenuItem { ShortcutKeys = shortcut, Tag = tag };
         _Texts.SetText_ResourceKey(item, key);
         item.Click += (sender, e) => action();
         return item;
@@ -181,7 +181,7 @@ public partial class MainFormMDI : Form
     private void RefreshEnhancements()
     {
         foreach (ToolStripMenuItem item in _EnhancementsMenu.DropDownItems)
-            item.Checked = EnhancementsRegistry.HasFlag((EnhancementsRegistry)Enum.Parse(typeof(EnhancementsRegistry), _Texts.GetText_ResourceKey(item)!.Substring("Enhancement".Length)));
+            item.Checked = EnhancementsRegistry.HasFlag((EnhancementsRegistry)item.Tag);
         foreach (var editor in Editors) editor.TreeView.Invalidate();
     }
 
@@ -191,7 +191,7 @@ public partial class MainFormMDI : Form
     private void ApplyTheme()
     {
         var theme = ThemeUtils.CurrentTheme;
-        foreach (var item in _ThemeItems) item.Checked = _Texts.GetText_ResourceKey(item) == "Theme" + ThemeUtils.ForcedAppTheme;
+        foreach (var item in _ThemeItems) item.Checked = (ThemeUtils.Theme)item.Tag == ThemeUtils.ForcedAppTheme;
         _Renderer.SetTheme(theme);
         _Menu.SetTheme(theme);
         _Menu.BackColor = ThemeUtils.GetColor(theme, SystemColors.Control, Constants.WindowDark);
