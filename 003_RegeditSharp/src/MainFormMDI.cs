@@ -272,7 +272,8 @@ public partial class MainFormMDI : Form
         Action<FindResult> open = result => editor.SetRegistryPath(result.Value is null ? result.PathNode : $"{result.PathNode}\0{result.Value}");
         if (all)
         {
-            bool isRoot = node._hitem == editor._RootNodeComputer._hitem || editor._RootNetworkNodeComputers.Values.Any(a => a._hitem == node._hitem);
+            // A computer node has no key: the search starts at its hives.
+            bool isRoot = editor.IsRootNode(node);
             new FindWaitForm(isRoot ? null : RegistryItemKey.GetRegistryKey(_FindQuery.FullPath), isRoot, _FindQuery, open).Show(this);
             return;
         }
