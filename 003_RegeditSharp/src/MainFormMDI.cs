@@ -145,11 +145,7 @@ public partial class MainFormMDI : Form
 
     private void CloseTab()
     {
-        if (_Tabs.SelectedTab is TabPage page && _Tabs.TabCount > 1)
-        {
-            _Tabs.TabPages.Remove(page);
-            page.Dispose();
-        }
+        if (_Tabs.SelectedTab is TabPage page) _Tabs.CloseTab(page);
     }
 
     public bool IsFavorite(string fullPath) => _Favorites.Contains(fullPath);

@@ -78,8 +78,13 @@ public partial class RegistryEditorForm
                     oldParent?.DeleteSubKeyTree(name, false);
                 }
                 s_CopiedKey = null;
-                if (ExpandTreeViewWithPath(myVirtualTreeView1, sourceParent) is MyVirtualTreeNode oldParentNode) ExpandAddNewAndRemoveOld(myVirtualTreeView1, oldParentNode);
+                if (ExpandTreeViewWithPath(myVirtualTreeView1, sourceParent) is MyVirtualTreeNode oldParentNode)
+                {
+                    oldParentNode.LoadItem(myVirtualTreeView1);
+                    ExpandAddNewAndRemoveOld(myVirtualTreeView1, oldParentNode);
+                }
             }
+            target.LoadItem(myVirtualTreeView1);
             ExpandAddNewAndRemoveOld(myVirtualTreeView1, target);
             target.Expand(myVirtualTreeView1);
         }

@@ -122,11 +122,13 @@ public class EditingTests : UiTest
     }
 
     [Fact]
-    public void CopyAndPasteCopyAKeysSubtreeAndValues()
+    public void CopyCutAndPasteMoveAKeysSubtreeAndValuesAndTheTreeFollows()
     {
         MakeKey(@"Software\EditTests\Paste\Source\Child", ("v", "x", RegistryValueKind.String));
         MakeKey(@"Software\EditTests\Paste\Source", ("Number", 5, RegistryValueKind.DWord));
-        MakeKey(@"Software\EditTests\Paste\Target");
+        MakeKey(@"Software\EditTests\Paste\Target\Existing");
+        MakeKey(@"Software\EditTests\Paste\Moved");
+        string[] Children() => Tree.SelectedNode.GetNodes(Tree).Select(a => a.GetText(Tree).ToLowerInvariant()).ToArray();
         WithWindow(() =>
         {
             Select(@"Software\EditTests\Paste\Source");
@@ -134,16 +136,27 @@ public class EditingTests : UiTest
             Row("Number").Selected = true;
             Call(Editor, "CopyValueToolStripMenuItem_Click", null, EventArgs.Empty);
             Select(@"Software\EditTests\Paste\Target");
+            Tree.SelectedNode.Expand(Tree);
             Call(Editor, "PasteToolStripMenuItem_Click", null, EventArgs.Empty);
             Call(Editor, "PasteValueToolStripMenuItem_Click", null, EventArgs.Empty);
             WaitForValues();
             Assert.Contains("Number", Rows(0));
+            Assert.Equal(new[] { "existing", "source" }, Children());
+            Select(@"Software\EditTests\Paste\Moved");
+            Call(Editor, "CutToolStripMenuItem_Click", null, EventArgs.Empty);
+            Select(@"Software\EditTests\Paste\Target");
+            Call(Editor, "PasteToolStripMenuItem_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "existing", "moved", "source" }, Children());
+            Select(@"Software\EditTests\Paste");
+            Assert.Equal(new[] { "source", "target" }, Children());
         });
         using var target = Key(@"Software\EditTests\Paste\Target");
         Assert.Equal("x", target.OpenSubKey(@"Source\Child").GetValue("v"));
         Assert.Equal(5, target.OpenSubKey("Source").GetValue("Number"));
         Assert.Equal(5, target.GetValue("Number"));
         Assert.NotNull(Key(@"Software\EditTests\Paste\Source"));
+        Assert.NotNull(target.OpenSubKey("Moved"));
+        Assert.Null(Key(@"Software\EditTests\Paste\Moved"));
     }
 
     [Fact]

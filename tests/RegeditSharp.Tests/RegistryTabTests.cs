@@ -58,9 +58,42 @@ public class RegistryTabTests : UiTest
             TypePath(@"HKEY_CURRENT_USER\Software\TabTests\Crumb\Leaf");
             var crumbs = Field<MenuStrip>(Editor, "ctlBreadcrumb").Items.Cast<ToolStripItem>().ToList();
             Assert.Equal(new[] { "Computer", "HKEY_CURRENT_USER", "Software", "TabTests", "Crumb", "Leaf" }, crumbs.Select(a => a.Text), StringComparer.OrdinalIgnoreCase);
-            Call(Editor, "VBreadCrumbButton_ButtonClick", crumbs[3], EventArgs.Empty);
+            // Mono gives a segment the mouse's place within the whole bar.
+            void Click(ToolStripItem crumb, int x)
+            {
+                var e = new MouseEventArgs(MouseButtons.Left, 1, crumb.Bounds.X + x, crumb.Bounds.Y + 5, 0);
+                Call(crumb, "OnMouseDown", e);
+                Call(crumb, "OnMouseUp", e);
+            }
+            Click(crumbs[4], crumbs[4].Width - 5);
+            Assert.True(((ToolStripMenuItem)crumbs[4]).DropDown.Visible);
+            Assert.EndsWith(@"Crumb\Leaf", SelectedPath, StringComparison.OrdinalIgnoreCase);
+            ((ToolStripMenuItem)crumbs[4]).HideDropDown();
+            Click(crumbs[3], 5);
             WaitForValues();
             Assert.Equal(@"Computer\HKEY_CURRENT_USER\Software\TabTests", SelectedPath, ignoreCase: true);
+        });
+    }
+
+    [Fact]
+    public void AKeyWhoseValueNamesAnImageShowsItAsItsIconInTheTree()
+    {
+        string image = Path.Combine(Folder, "red.png");
+        using (var red = new Bitmap(16, 16))
+        {
+            using (var g = Graphics.FromImage(red)) g.Clear(Color.Red);
+            red.Save(image, System.Drawing.Imaging.ImageFormat.Png);
+        }
+        MakeKey(@"Software\TabTests\Icon", ("", image, RegistryValueKind.String));
+        WithWindow(() =>
+        {
+            TypePath(@"HKEY_CURRENT_USER\Software\TabTests\Icon");
+            var node = ((TreeView)Tree).SelectedNode;
+            using var drawn = new Bitmap(Tree.ClientSize.Width, Tree.ClientSize.Height);
+            using (var g = Graphics.FromImage(drawn))
+                Call(Tree, "DrawItem", Tree, new DrawTreeNodeEventArgs(g, node, node.Bounds, TreeNodeStates.Default));
+            int middle = node.Bounds.Top + node.Bounds.Height / 2;
+            Assert.Contains(Enumerable.Range(node.Bounds.Left, drawn.Width - node.Bounds.Left), x => drawn.GetPixel(x, middle).ToArgb() == Color.Red.ToArgb());
         });
     }
 
@@ -81,6 +114,28 @@ public class RegistryTabTests : UiTest
             Assert.EndsWith(@"TabTests\History", SelectedPath, StringComparison.OrdinalIgnoreCase);
             Editor.NodeGoToPrevious();
             Assert.EndsWith(@"History\Two", SelectedPath, StringComparison.OrdinalIgnoreCase);
+        });
+    }
+
+    [Fact]
+    public void ClosingATabShowsItsNeighboursKeyAndTheLastTabStays()
+    {
+        MakeKey(@"Software\TabTests\Tabs\One");
+        MakeKey(@"Software\TabTests\Tabs\Two");
+        RegeditSharp.Models.RegistryItemKey.SetLastOpenedKeys([@"HKEY_CURRENT_USER\Software\TabTests\Tabs\One"]);
+        WithWindow(() =>
+        {
+            var tabs = Field<RegeditSharp.Controls.MyTabControl>(Window, "_Tabs");
+            Tree.Focus();
+            Window.OpenNewTab(@"HKEY_CURRENT_USER\Software\TabTests\Tabs\Two", false);
+            Call(Window, "CloseTab");
+            Assert.Equal(1, tabs.TabCount);
+            Assert.True(Editor.Visible);
+            Assert.EndsWith(@"Tabs\Two", SelectedPath, StringComparison.OrdinalIgnoreCase);
+            var close = (Rectangle)Call(tabs, "CloseBounds", 0);
+            Call(tabs, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, close.X + 1, close.Y + 1, 0));
+            Assert.Equal(1, tabs.TabCount);
+            Assert.EndsWith(@"Tabs\Two", SelectedPath, StringComparison.OrdinalIgnoreCase);
         });
     }
 

@@ -43,15 +43,27 @@ public class MyTabControl : TabControl
         TextRenderer.DrawText(e.Graphics, CloseMark, Font, CloseBounds(e.Index), Color.Gray, TextFormatFlags.NoPrefix);
     }
 
+    /// <summary>
+    /// Closes the page, but never the last one: a neighbouring tab is selected, and the focus
+    /// leaves the page, before the page is removed.
+    /// </summary>
+    public void CloseTab(TabPage page)
+    {
+        int index = TabPages.IndexOf(page);
+        if (index < 0 || TabCount < 2) return;
+        if (SelectedIndex == index) SelectedIndex = index == TabCount - 1 ? index - 1 : index + 1;
+        Focus();
+        TabPages.Remove(page);
+        page.Dispose();
+    }
+
     protected override void OnMouseUp(MouseEventArgs e)
     {
         for (int i = 0; i < TabCount; i++)
         {
             if (CloseBounds(i).Contains(e.Location))
             {
-                var page = TabPages[i];
-                TabPages.Remove(page);
-                page.Dispose();
+                CloseTab(TabPages[i]);
                 return;
             }
         }

@@ -10,7 +10,10 @@ internal class MyToolStripSplitButton : ToolStripMenuItem
 
     public event EventHandler? ButtonClick;
 
-    private bool IsOnText(MouseEventArgs e) => e.X < Width - (Owner?.ImageList?.ImageSize.Width ?? 16) - Padding.Right - 2;
+    // Mono's ToolStrip gives its items the mouse position within the whole strip, .NET's within the item.
+    private static readonly bool s_IsXInOwner = Type.GetType("Mono.Runtime") is not null;
+
+    private bool IsOnText(MouseEventArgs e) => e.X - (s_IsXInOwner ? Bounds.X : 0) < Width - (Owner?.ImageList?.ImageSize.Width ?? 16) - Padding.Right - 2;
 
     protected override void OnMouseDown(MouseEventArgs e)
     {
