@@ -19,7 +19,9 @@ public class FindForm : Form
         StartPosition = FormStartPosition.CenterParent;
         ShowInTaskbar = false;
         MinimizeBox = MaximizeBox = false;
-        ClientSize = new Size(420, 250);
+        // The buttons take the width of the longest of their texts, in every language.
+        int width = Math.Max(88, new[] { Strings.MenuFindNext, Strings.FindAll, Strings.Cancel }.Max(a => TextRenderer.MeasureText(a, Font).Width + 16));
+        ClientSize = new Size(332 + width, 250);
         _Search = new TextBox { Name = "SearchBox", Text = search ?? string.Empty, Location = new Point(12, 32), Width = 300 };
         Controls.AddRange([new Label { Text = Strings.FindWhat, Location = new Point(12, 12), AutoSize = true }, _Search]);
         int y = 64;
@@ -30,10 +32,10 @@ public class FindForm : Form
             Controls.Add(_Options[option]);
             y += 26;
         }
-        var next = new Button { Name = "FindNextButton", Text = Strings.MenuFindNext, DialogResult = DialogResult.OK, Location = new Point(324, 30), Width = 88 };
-        var all = new Button { Name = "FindAllButton", Text = Strings.FindAll, DialogResult = DialogResult.OK, Location = new Point(324, 62), Width = 88 };
+        var next = new Button { Name = "FindNextButton", Text = Strings.MenuFindNext, DialogResult = DialogResult.OK, Location = new Point(324, 30), Width = width };
+        var all = new Button { Name = "FindAllButton", Text = Strings.FindAll, DialogResult = DialogResult.OK, Location = new Point(324, 62), Width = width };
         all.Click += (sender, e) => IsFindAll = true;
-        var cancel = new Button { Text = Strings.Cancel, DialogResult = DialogResult.Cancel, Location = new Point(324, 94), Width = 88 };
+        var cancel = new Button { Text = Strings.Cancel, DialogResult = DialogResult.Cancel, Location = new Point(324, 94), Width = width };
         Controls.AddRange([next, all, cancel]);
         AcceptButton = next;
         CancelButton = cancel;

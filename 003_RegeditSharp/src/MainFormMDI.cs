@@ -41,18 +41,22 @@ public partial class MainFormMDI : Form
             Item("MenuCloseTab", Keys.Control | Keys.W, CloseTab),
             new ToolStripSeparator(),
             Item("MenuImport", Keys.None, async () => await Editor?.ImportBranch(Editor.SelectedPath)!),
-            Item("MenuExport", Keys.None, async () => await Editor?.ExportBranch(Editor.SelectedPath)!),
+            // The computer node has no key: its export is the whole registry, as the tree's Export › All.
+            Item("MenuExport", Keys.None, async () => await Editor?.ExportBranch(Editor.IsRootNode(Editor.SelectedNode) ? null : Editor.SelectedPath)!),
             new ToolStripSeparator(),
             Item("MenuConnectNetwork", Keys.None, ConnectNetworkRegistry),
             new ToolStripSeparator(),
             Item("MenuExit", Keys.None, Close));
-        _DeleteItem = Item("Delete", Keys.Delete, () => Editor?.DeleteNode(Editor.TreeView, Editor.SelectedNode));
-        var edit = Menu("MenuEdit", _DeleteItem,
-            Item("Permissions", Keys.None, () => Editor?.InvokeSecurityEditor(Editor.SelectedNode)),
+        _DeleteItem = Item("Delete", Keys.Delete, () => Editor?.DeleteSelected());
+        var permissions = Item("Permissions", Keys.None, () => Editor?.InvokeSecurityEditor(Editor.SelectedNode));
+        var edit = Menu("MenuEdit", _DeleteItem, permissions,
+            Item("ViewBinaryTitle", Keys.None, () => Editor?.ShowBinaryForm(Editor.SelectedValues.Cast<ListViewItem>().FirstOrDefault())),
             new ToolStripSeparator(),
             Item("MenuFind", Keys.Control | Keys.F, ShowFind),
             Item("MenuFindNext", Keys.F3, () => FindNext(false)),
             Item("MenuFindPrevious", Keys.Shift | Keys.F3, () => FindNext(true)));
+        // As in the tree's menu, a computer node offers no permissions.
+        edit.DropDownOpening += (sender, e) => permissions.Visible = Editor is not RegistryEditorForm editor || !editor.IsRootNode(editor.SelectedNode);
         foreach (var theme in new[] { ThemeUtils.Theme.None, ThemeUtils.Theme.Light, ThemeUtils.Theme.Dark })
             _ThemeItems.Add(Item("Theme" + theme, Keys.None, () => { ThemeUtils.ForcedAppTheme = theme; ApplyTheme(); }, theme));
         foreach (var culture in ResourcesUtils.GetAvailableCultures<Strings>())
@@ -107,6 +111,8 @@ public partial class MainFormMDI : Form
     {
         var menu = new ToolStripMenuItem();
         _Texts.SetText_ResourceKey(menu, key);
+        // Mono's WinForms does not hand the menu bar's renderer on to the drop-downs.
+        menu.DropDown.Renderer = _Renderer;
         menu.DropDownItems.AddRange(items);
         return menu;
     }

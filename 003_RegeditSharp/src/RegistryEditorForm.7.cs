@@ -36,6 +36,16 @@ public partial class RegistryEditorForm
         await ExportBranch(null);
     }
 
+    /// <summary>
+    /// The main window's Delete: the values selected in the list when it has the focus, as the
+    /// values' menu deletes them; else the selected key.
+    /// </summary>
+    internal void DeleteSelected()
+    {
+        if (ctlListViewValues.ContainsFocus) DeleteToolStripMenuItemValues_Click(null, EventArgs.Empty);
+        else DeleteNode(myVirtualTreeView1, SelectedNode);
+    }
+
     private void CopyToolStripMenuItem_Click(object? sender, EventArgs e)
     {
         if (SelectedNode is MyVirtualTreeNode node) s_CopiedKey = (node.GetFullPath(myVirtualTreeView1), false);

@@ -126,19 +126,49 @@ public class MainWindowTests : UiTest
         });
     }
 
-    [Fact]
-    public void PermissionsSaysTheEditorCannotOpenAndTheWindowGoesOn()
+    private bool OffersInEditMenu(string key)
     {
-        MakeKey(@"Software\Guarded");
+        MenuItem("MenuEdit").ShowDropDown();
+        bool offered = MenuItem(key).Available;
+        MenuItem("MenuEdit").HideDropDown();
+        return offered;
+    }
+
+    [Fact]
+    public void TheMainMenusActOnTheSelectedComputerKeyOrValues()
+    {
+        MakeKey(@"Software\MenuTests\Sub");
+        MakeKey(@"Software\MenuTests", ("a", "1", RegistryValueKind.String), ("b", "2", RegistryValueKind.String), ("c", "3", RegistryValueKind.String));
+        string file = Path.Combine(Folder, "all.reg");
+        string bytes = null;
         WithWindow(() =>
         {
-            TypePath(@"HKEY_CURRENT_USER\Software\Guarded");
-            var message = AnswerMessage(DialogResult.OK);
-            Click("Permissions");
-            Assert.Contains(Strings.IDS_GET_SECURITY_KEY_NOT_ACCESSIBLE_EX, message());
-            TypePath(@"HKEY_CURRENT_USER\Software");
-            Assert.Equal(@"Computer\HKEY_CURRENT_USER\software", SelectedPath);
+            TypePath("Computer");
+            Assert.False(OffersInEditMenu("Permissions"));
+            WhenShown<Form>(form =>
+            {
+                var dialog = Field<CommonDialog>(form, "owner");
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog)).Text = file;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog)).PerformClick();
+            });
+            MenuItem("MenuExport").PerformClick();
+            PumpUntil(() => File.Exists(file) && File.ReadAllText(file).Contains(@"[HKEY_LOCAL_MACHINE]"));
+            Assert.Contains(@"\menutests\sub]", File.ReadAllText(file), StringComparison.OrdinalIgnoreCase);
+
+            TypePath(@"HKEY_CURRENT_USER\Software\MenuTests");
+            Assert.True(OffersInEditMenu("Permissions"));
+            Values.Items.Cast<ListViewItem>().First(a => (string)a.Tag == "a").Selected = true;
+            WhenShown<RegeditSharp.EditForms.ViewBinaryForm>(form => { bytes = Named<TextBox>(form, "DataBox").Text; form.Close(); });
+            Click("ViewBinaryTitle");
+            Values.Items.Cast<ListViewItem>().First(a => (string)a.Tag == "c").Selected = true;
+            Values.Focus();
+            AnswerMessage(DialogResult.Yes);
+            Click("Delete");
         });
+        Assert.StartsWith("31 00", bytes);
+        using var key = Key(@"Software\MenuTests");
+        Assert.Equal(new[] { "b" }, key.GetValueNames());
+        Assert.Equal(new[] { "sub" }, key.GetSubKeyNames(), StringComparer.OrdinalIgnoreCase);
     }
 
     [Fact]
@@ -153,6 +183,12 @@ public class MainWindowTests : UiTest
                 Assert.Equal("&Fichier", MenuItem("MenuFile").Text);
                 Assert.Equal("Ordinateur", Editor._RootNodeComputer.GetText(Tree));
                 Assert.True(All(Window.MainMenuStrip.Items).First(a => (a.Tag as CultureInfo)?.Name == "fr").Checked);
+                WhenShown<FindForm>(form =>
+                {
+                    Assert.All(form.Controls.OfType<Button>(), a => Assert.True(a.Width > TextRenderer.MeasureText(a.Text, a.Font).Width, a.Text));
+                    form.Close();
+                });
+                Click("MenuFind");
             });
             Assert.Equal("fr", RegistryItemKey.GetCultureInfo().Name);
         }
@@ -174,10 +210,14 @@ public class MainWindowTests : UiTest
             Click("ThemeDark");
             Assert.Equal(ThemeUtils.Theme.Dark, ThemeUtils.ForcedAppTheme);
             Assert.NotEqual(SystemColors.Window, Field<Panel>(Editor, "panelTreeViewHost").BackColor);
+            // Mono draws a drop-down with its own renderer unless it is given the theme's.
+            Assert.All(All(Window.MainMenuStrip.Items).Where(a => a.HasDropDownItems), a => Assert.Same(Window.MainMenuStrip.Renderer, a.DropDown.Renderer));
+            var treeMenu = Field<ContextMenuStrip>(Editor, "ContextMenuTreeView");
+            Assert.All(All(treeMenu.Items).Where(a => a.HasDropDownItems), a => Assert.Same(treeMenu.Renderer, a.DropDown.Renderer));
 
             WhenShown<Form>(form =>
             {
-                ((FontDialog)Field<CommonDialog>(form, "owner")).Font = new Font("DejaVu Serif", 14f);
+                ((FontDialog)Field<CommonDialog>(form, "owner")).Font = new Font("DejaVu Serif", 14f, FontStyle.Bold);
                 form.Controls.Cast<Control>().OfType<Button>().First(a => a.Text == "OK").PerformClick();
             });
             Click("MenuFont");
@@ -194,7 +234,7 @@ public class MainWindowTests : UiTest
             {
                 Assert.Equal(place, Window.Bounds);
                 Assert.NotEqual(SystemColors.Window, Field<Panel>(Editor, "panelTreeViewHost").BackColor);
-                Assert.Equal((Name: "DejaVu Serif", Size: 14f), (Tree.Font.Name, Tree.Font.Size));
+                Assert.Equal((Name: "DejaVu Serif", Size: 14f, Bold: true), (Tree.Font.Name, Tree.Font.Size, Tree.Font.Bold));
                 Click("ThemeNone");
                 Assert.Equal(ThemeUtils.Theme.None, ThemeUtils.ForcedAppTheme);
                 Assert.Equal(SystemColors.Window, Field<Panel>(Editor, "panelTreeViewHost").BackColor);

@@ -706,10 +706,10 @@ namespace RegeditSharp.Models
                         // The size is stored in tenths of a point, so 9.75pt is written as 97.
                         subKey.SetValue("FontSize", (int)(pFont.Size * 10));
                         //get weigth
-                        int weight = 500; //default
+                        int weight = pFont.Bold ? (int)FontWeightType.Bold : 500; //default
                         // The weight is guessed from a weight name appearing in the family name,
                         // such as "Segoe UI Semibold"; the first enum name found wins, otherwise
-                        // 500 is written.
+                        // 700 is written for a bold font and 500 for others.
                         foreach (var item in Enum.GetNames<FontWeightType>())
                         {
                             if (pFont.FontFamily.Name.IndexOf(item, StringComparison.OrdinalIgnoreCase) != -1)
@@ -741,13 +741,14 @@ namespace RegeditSharp.Models
                 {
                     if (subKey.GetValue("FontFace") is string psFontFamilyName && !string.IsNullOrEmpty(psFontFamilyName))
                     {
-                        // A FontItalic or FontSize value of another kind makes the unbox throw, so
-                        // GetFont returns null.
+                        // A FontItalic, FontSize or FontWeight value of another kind makes the
+                        // unbox throw, so GetFont returns null.
                         int piFontItalic = (int)subKey.GetValue("FontItalic", 0);
                         int piFontSize = (int)subKey.GetValue("FontSize", 0);
-                        // The size is kept in tenths, so a stored 97 gives a 9.7pt font. The stored
-                        // weight is not read back.
-                        retVal = new Font(psFontFamilyName, piFontSize / 10f, piFontItalic > 0 ? FontStyle.Italic : FontStyle.Regular);
+                        int piFontWeight = (int)subKey.GetValue("FontWeight", 0);
+                        // The size is kept in tenths, so a stored 97 gives a 9.7pt font. A stored
+                        // weight from Bold up gives a bold font.
+                        retVal = new Font(psFontFamilyName, piFontSize / 10f, (piFontItalic > 0 ? FontStyle.Italic : FontStyle.Regular) | (piFontWeight >= (int)FontWeightType.Bold ? FontStyle.Bold : FontStyle.Regular));
                     }
                 }
             }

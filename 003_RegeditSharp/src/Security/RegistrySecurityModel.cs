@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
+using Microsoft.Win32;
 using RegeditSharp.Models;
 using RegeditSharp.Utils;
 
@@ -19,6 +20,9 @@ internal class RegistrySecurityModel : RegistrySecurityEditor, IDisposable
         HKEY_USERS = 3,
         HKEY_CURRENT_CONFIG = 4
     }
+
+    // ACCESS_SYSTEM_SECURITY, which the audit entries (SACL) are written with.
+    private const RegistryRights AccessSystemSecurity = (RegistryRights)0x01000000;
 
     private readonly RegistryKeyEx _Key;
 
@@ -53,9 +57,20 @@ internal class RegistrySecurityModel : RegistrySecurityEditor, IDisposable
             var descriptor = new RawSecurityDescriptor(ReadDescriptor(pSecurityDescriptor), 0);
             byte[] binary = new byte[descriptor.BinaryLength];
             descriptor.GetBinaryForm(binary, 0);
+            // Each SI_SECURITY_INFORMATION flag names its section; their values differ.
+            var sections = new[] { (SI_SECURITY_INFORMATION.OWNER_SECURITY_INFORMATION, AccessControlSections.Owner), (SI_SECURITY_INFORMATION.GROUP_SECURITY_INFORMATION, AccessControlSections.Group),
+                (SI_SECURITY_INFORMATION.DACL_SECURITY_INFORMATION, AccessControlSections.Access), (SI_SECURITY_INFORMATION.SACL_SECURITY_INFORMATION, AccessControlSections.Audit) }
+                .Where(a => SecurityInformation.HasFlag(a.Item1)).Aggregate(AccessControlSections.None, (a, b) => a | b.Item2);
             var security = new RegistrySecurity();
-            security.SetSecurityDescriptorBinaryForm(binary, (AccessControlSections)SecurityInformation);
-            _Key.SetAccessControl(security);
+            security.SetSecurityDescriptorBinaryForm(binary, sections);
+            // The tree's key may write values, not security: the key is opened again with the
+            // rights that the sections written need.
+            var rights = RegistryRights.ReadPermissions
+                | (sections.HasFlag(AccessControlSections.Access) ? RegistryRights.ChangePermissions : 0)
+                | ((sections & (AccessControlSections.Owner | AccessControlSections.Group)) != 0 ? RegistryRights.TakeOwnership : 0)
+                | (sections.HasFlag(AccessControlSections.Audit) ? AccessSystemSecurity : 0);
+            using var key = RegistryItemKey.OpenSubKeySymLink(_Key, string.Empty, RegistryKeyPermissionCheck.Default, rights);
+            key.SetAccessControl(security);
             return base.SetSecurity(SecurityInformation, pSecurityDescriptor);
         }
         catch (Exception ex)

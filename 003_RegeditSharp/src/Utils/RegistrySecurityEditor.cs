@@ -191,6 +191,11 @@ internal class RegistrySecurityEditor : SecurityEditor {
         return IntPtr.Zero;
     }
 
+    public override nint GetInheritTypes(out SI_INHERIT_TYPE[] ppInheritTypes) {
+        ppInheritTypes = siKeyInheritTypes;
+        return IntPtr.Zero;
+    }
+
     public override nint GetAccessRight(nint pguidObjectType, SI_ACCESS_RIGHT_FLAG dwFlags, out SI_ACCESS[] ppAccess, ref uint pcAccesses, ref uint piDefaultAccess) {
         nint hResult = IntPtr.Zero;
         ppAccess = null;

@@ -157,6 +157,7 @@ public abstract class SecurityEditor : ISecurityInformation
 {
     protected const int E_NOTIMPL = unchecked((int)0x80004001);
     private IntPtr _AccessRights;
+    private IntPtr _InheritTypes;
 
     public virtual nint GetObjectInformation(ref SI_OBJECT_INFO pObjectInfo) => E_NOTIMPL;
 
@@ -170,7 +171,25 @@ public abstract class SecurityEditor : ISecurityInformation
         return E_NOTIMPL;
     }
 
+    public virtual nint GetInheritTypes(out SI_INHERIT_TYPE[] ppInheritTypes)
+    {
+        ppInheritTypes = null;
+        return E_NOTIMPL;
+    }
+
     public virtual nint PropertySheetPageCallback(nint hwnd, int uMsg, SI_PAGE_TYPE uPage) => IntPtr.Zero;
+
+    /// <summary>
+    /// The editor reads the arrays it is given while it is open, so each stays allocated for the
+    /// object's life.
+    /// </summary>
+    private static IntPtr ToNative<T>(T[] items, ref IntPtr buffer) where T : struct
+    {
+        int size = Marshal.SizeOf(typeof(T));
+        if (buffer == IntPtr.Zero) buffer = Marshal.AllocHGlobal(size * items.Length);
+        for (int i = 0; i < items.Length; i++) Marshal.StructureToPtr(items[i], buffer + i * size, false);
+        return buffer;
+    }
 
     int ISecurityInformation.GetObjectInformation(ref SI_OBJECT_INFO pObjectInfo) => (int)GetObjectInformation(ref pObjectInfo);
 
@@ -198,14 +217,7 @@ public abstract class SecurityEditor : ISecurityInformation
         pcAccesses = 0;
         piDefaultAccess = 0;
         int result = (int)GetAccessRight(pguidObjectType, dwFlags, out SI_ACCESS[] access, ref pcAccesses, ref piDefaultAccess);
-        if (result == 0 && access is not null)
-        {
-            // The editor reads the array while it is open, so it stays allocated for the
-            // object's life.
-            int size = Marshal.SizeOf(typeof(SI_ACCESS));
-            if (_AccessRights == IntPtr.Zero) _AccessRights = Marshal.AllocHGlobal(size * access.Length);
-            for (int i = 0; i < access.Length; i++) Marshal.StructureToPtr(access[i], _AccessRights + i * size, false);
-        }
+        if (result == 0 && access is not null) ToNative(access, ref _AccessRights);
         ppAccess = _AccessRights;
         return result;
     }
@@ -224,9 +236,10 @@ public abstract class SecurityEditor : ISecurityInformation
 
     int ISecurityInformation.GetInheritTypes(out IntPtr ppInheritTypes, out uint pcInheritTypes)
     {
-        ppInheritTypes = IntPtr.Zero;
-        pcInheritTypes = 0;
-        return E_NOTIMPL;
+        int result = (int)GetInheritTypes(out SI_INHERIT_TYPE[] types);
+        pcInheritTypes = result == 0 && types is not null ? (uint)types.Length : 0;
+        ppInheritTypes = pcInheritTypes > 0 ? ToNative(types, ref _InheritTypes) : IntPtr.Zero;
+        return result;
     }
 
     int ISecurityInformation.PropertySheetPageCallback(IntPtr hwnd, uint uMsg, SI_PAGE_TYPE uPage) => (int)PropertySheetPageCallback(hwnd, (int)uMsg, uPage);

@@ -105,6 +105,8 @@ internal static class ThemeUtils
 			.SelectRecursive(a => a.DropDownItems.Cast<System.Windows.Forms.ToolStripItem>().Where(b => b is System.Windows.Forms.ToolStripMenuItem).Cast<System.Windows.Forms.ToolStripMenuItem>()))
 		{
 			item.ForeColor = ThemeUtils.GetColor(pTheme, System.Drawing.Color.Black, System.Drawing.Color.White);
+			// Mono's WinForms does not hand the menu's renderer on to its drop-downs.
+			if (item.HasDropDownItems) item.DropDown.Renderer = pStrip.Renderer;
 		}
 	}
 	public static bool UseImmersiveDarkMode(IntPtr handle, bool enabled)
