@@ -33,6 +33,9 @@ public class CustomActionsTests : ScratchTest
         return Path.Combine(root, project, "bin", configuration, "net48", file);
     }
 
+    [System.Runtime.InteropServices.DllImport("libc")]
+    private static extern uint getuid();
+
     private static readonly string CustomActions = Build("002_NortalorInstallerCustomActions", "NortalorInstallerCustomActions.dll");
 
     private static int RunHost(string folder, params string[] args)
@@ -93,7 +96,8 @@ public class CustomActionsTests : ScratchTest
         string folder = Path.Combine(Folder, "uninstall"), target = Path.Combine(folder, "app");
         MakeProgram(target);
         Assert.Equal(0, RunHost(folder, "/Action=install", $"/TARGETDIR={target}", $"/PRODUCTCODE={ProductCode}", $"/SETUPPATH={folder}", CustomActions));
-        string applets = @"S-1-22-1-0\SOFTWARE\Microsoft\Windows\CurrentVersion\Applets\Nortalor";
+        // The signed-in user is this process's user, whose SID the stand-in makes of its uid.
+        string applets = $@"S-1-22-1-{getuid()}\SOFTWARE\Microsoft\Windows\CurrentVersion\Applets\Nortalor";
         using (var key = Registry.Users.CreateSubKey(applets)) key.SetValue("LastPosition", "{}");
 
         Assert.Equal(0, RunHost(folder, "/u", "/Action=uninstall", $"/PRODUCTCODE={ProductCode}", CustomActions));

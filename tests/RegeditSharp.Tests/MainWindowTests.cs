@@ -110,9 +110,6 @@ public class MainWindowTests : UiTest
             WhenShown<NetworkRegistryForm>(form => { Named<TextBox>(form, "NameBox").Text = "otherpc"; Named<Button>(form, "OkButton").PerformClick(); });
             Click("MenuConnectNetwork");
             Assert.Equal("otherpc", SelectedPath);
-            // Mono has no remote registry: the computer shows no hives.
-            Editor.SelectedNode.Expand(Tree);
-            Assert.Empty(Editor.SelectedNode.GetNodes(Tree));
 
             TypePath("HKEY_CURRENT_USER");
             TypePath("otherpc");

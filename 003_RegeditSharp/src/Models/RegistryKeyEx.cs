@@ -303,11 +303,7 @@ public class RegistryKeyEx : IDisposable
 
     public class KeyNameDate
     {
-        public KeyNameDate(string keyName) : this(keyName, null)
-        {
-        }
-
-        public KeyNameDate(string keyName, DateTime? date)
+        public KeyNameDate(string keyName, DateTime? date = null)
         {
             KeyName = keyName;
             Date = date;

@@ -48,18 +48,14 @@ internal class ResourcesUtils {
     /// <summary>
     /// The assembly whose embedded resources GetResourceStream reads.
     /// </summary>
-    public enum ResourcesAssembly { Entry, Executing, Calling }
+    public enum ResourcesAssembly { Entry }
 
     /// <summary>
     /// The embedded resource whose name ends with resourceName (a file name such as
     /// "setup.msi"), or null when the assembly holds none.
     /// </summary>
     public static Stream GetResourceStream(ResourcesAssembly pAssembly, string resourceName) {
-        Assembly source = pAssembly switch {
-            ResourcesAssembly.Entry => Assembly.GetEntryAssembly(),
-            ResourcesAssembly.Executing => typeof(ResourcesUtils).Assembly,
-            _ => Assembly.GetCallingAssembly()
-        };
+        Assembly source = Assembly.GetEntryAssembly();
         string name = source.GetManifestResourceNames().FirstOrDefault(a => a.EndsWith(resourceName, StringComparison.OrdinalIgnoreCase));
         return name is null ? null : source.GetManifestResourceStream(name);
     }

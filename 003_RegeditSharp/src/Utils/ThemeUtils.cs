@@ -51,7 +51,7 @@ internal static class ThemeUtils
 		set
 		{
 			var pTheme = value;
-			using var key = RegistryKeyEx.CurrentUser.OpenOrCreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Applets\Regedit", true);
+			using var key = RegistryKeyEx.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Applets\Regedit", true);
 			{
 				if (key is null) return;
 				switch (pTheme)
