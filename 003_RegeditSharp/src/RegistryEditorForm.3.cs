@@ -584,18 +584,19 @@ public partial class RegistryEditorForm
 
                         lv.Tag = vBreadCrumbBtn;
 
-                        // The height grows with the item count up to a 383-pixel cap. Example:
-                        // with 5 items of 16 + 3 pixels at 96 DPI the height is 5 * 19 + 4 = 99.
-                        lv.Height = Math.Min(LogicalToDeviceUnits(383),
-                            (vListViewItems.Length * (lv.SmallImageList.ImageSize.Height +LogicalToDeviceUnits(3))) +LogicalToDeviceUnits(4));
-                        // A scroll-bar width is added only when the list would go past the
-                        // 383-pixel height cap and therefore shows a vertical scroll bar.
-                        lv.Width = (int)lv.Columns[0].Width + LogicalToDeviceUnits(4) + (vListViewItems.Length*(lv.SmallImageList.ImageSize.Height + LogicalToDeviceUnits(3))+LogicalToDeviceUnits(4) > LogicalToDeviceUnits(383) ? SystemInformation.VerticalScrollBarWidth : 0);
-                        
                         // Show Popup                        
                         var vPopup = new PopupBox(lv);
                         vBreadCrumbBtn.DropDown = vPopup;
 
+                        // The height grows with the item count, by the height the list gives its
+                        // rows in the drop-down's font, up to a 383-pixel cap. Example: 5 rows of
+                        // 20 pixels give 5 * 20 + 4 = 104.
+                        var vListHeight = vListViewItems.Length * lv.GetItemRect(0).Height + LogicalToDeviceUnits(4);
+                        lv.Height = Math.Min(LogicalToDeviceUnits(383), vListHeight);
+                        // A scroll-bar width is added only when the list would go past the
+                        // 383-pixel height cap and therefore shows a vertical scroll bar.
+                        lv.Width = (int)lv.Columns[0].Width + LogicalToDeviceUnits(4) + (vListHeight > LogicalToDeviceUnits(383) ? SystemInformation.VerticalScrollBarWidth : 0);
+                        
                         // Focus is set again once the handle exists, because the popup may not
                         // have created the control yet when the call below runs.
                         lv.HandleCreated += (sender1, e1) =>

@@ -38,12 +38,13 @@ public partial class RegistryEditorForm
 
     /// <summary>
     /// The main window's Delete: the values selected in the list when it has the focus, as the
-    /// values' menu deletes them; else the selected key.
+    /// values' menu deletes them; else the selected key. As in the tree's menu, a computer node
+    /// or a hive, whose parent is a computer node, is not deleted.
     /// </summary>
     internal void DeleteSelected()
     {
         if (ctlListViewValues.ContainsFocus) DeleteToolStripMenuItemValues_Click(null, EventArgs.Empty);
-        else DeleteNode(myVirtualTreeView1, SelectedNode);
+        else if (!IsRootNode(SelectedNode) && !IsRootNode(SelectedNode.GetParent(myVirtualTreeView1))) DeleteNode(myVirtualTreeView1, SelectedNode);
     }
 
     private void CopyToolStripMenuItem_Click(object? sender, EventArgs e)

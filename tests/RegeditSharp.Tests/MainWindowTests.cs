@@ -142,6 +142,9 @@ public class MainWindowTests : UiTest
         {
             TypePath("Computer");
             Assert.False(OffersInEditMenu("Permissions"));
+            // Neither the computer nor a hive is deleted, or even asked about.
+            var asked = AnswerMessage(DialogResult.Yes);
+            Click("Delete");
             WhenShown<Form>(form =>
             {
                 var dialog = Field<CommonDialog>(form, "owner");
@@ -151,6 +154,9 @@ public class MainWindowTests : UiTest
             MenuItem("MenuExport").PerformClick();
             PumpUntil(() => File.Exists(file) && File.ReadAllText(file).Contains(@"[HKEY_LOCAL_MACHINE]"));
             Assert.Contains(@"\menutests\sub]", File.ReadAllText(file), StringComparison.OrdinalIgnoreCase);
+            TypePath("HKEY_CURRENT_CONFIG");
+            Click("Delete");
+            Assert.Null(asked());
 
             TypePath(@"HKEY_CURRENT_USER\Software\MenuTests");
             Assert.True(OffersInEditMenu("Permissions"));
@@ -159,8 +165,8 @@ public class MainWindowTests : UiTest
             Click("ViewBinaryTitle");
             Values.Items.Cast<ListViewItem>().First(a => (string)a.Tag == "c").Selected = true;
             Values.Focus();
-            AnswerMessage(DialogResult.Yes);
             Click("Delete");
+            Assert.NotNull(asked());
         });
         Assert.StartsWith("31 00", bytes);
         using var key = Key(@"Software\MenuTests");

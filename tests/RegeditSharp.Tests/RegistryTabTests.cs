@@ -53,6 +53,7 @@ public class RegistryTabTests : UiTest
     public void TheBreadcrumbOpensTheKeyOfASegment()
     {
         MakeKey(@"Software\TabTests\Crumb\Leaf");
+        MakeKey(@"Software\TabTests\Crumb\Other");
         WithWindow(() =>
         {
             TypePath(@"HKEY_CURRENT_USER\Software\TabTests\Crumb\Leaf");
@@ -67,6 +68,10 @@ public class RegistryTabTests : UiTest
             }
             Click(crumbs[4], crumbs[4].Width - 5);
             Assert.True(((ToolStripMenuItem)crumbs[4]).DropDown.Visible);
+            // The drop-down shows every subkey of the segment.
+            var list = (ListView)((ToolStripControlHost)((ToolStripMenuItem)crumbs[4]).DropDown.Items[0]).Control;
+            Assert.Equal(new[] { "Leaf", "Other" }, list.Items.Cast<ListViewItem>().Select(a => a.Text), StringComparer.OrdinalIgnoreCase);
+            Assert.True(list.GetItemRect(1).Bottom <= list.ClientSize.Height);
             Assert.EndsWith(@"Crumb\Leaf", SelectedPath, StringComparison.OrdinalIgnoreCase);
             ((ToolStripMenuItem)crumbs[4]).HideDropDown();
             Click(crumbs[3], 5);
