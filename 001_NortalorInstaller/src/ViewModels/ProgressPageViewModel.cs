@@ -13,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using static Nortalor.Installer.Utils.MSIInterop;
+using WinForms = System.Windows.Forms;
 
 namespace Nortalor.Installer.ViewModels
 {
@@ -114,16 +115,17 @@ namespace Nortalor.Installer.ViewModels
                 else
                 {
                     // A 1 ms probe sets the waiting flag only when the mutex is really held, so
-                    // the UI shows waiting just in that case.
+                    // the UI shows waiting just in that case; a probe that takes it gives it back.
                     IsWaitingForMSI = !vMutex.WaitOne(1);
+                    if (!IsWaitingForMSI) vMutex.ReleaseMutex();
                     // Waits until the mutex is released or the token is cancelled; cancellation
                     // yields false.
-                    isMsiExecFree = await vMutex.WaitOneAsync(pCancel);
+                    isMsiExecFree = !IsWaitingForMSI || await vMutex.WaitOneAsync(pCancel);
                 }
             }
             catch (Exception ex)
             {
-
+                throw;
             }
             finally
             {
@@ -354,6 +356,7 @@ namespace Nortalor.Installer.ViewModels
                         if (EventWaitHandle.TryOpenExisting("Global\\NortalorExitEvent", out vEvent))
                         {
                             vEvent.Set();
+                            vEvent.Dispose();
                             retValue = IDVALUES.IDOK;
                         }
                         else
@@ -362,12 +365,12 @@ namespace Nortalor.Installer.ViewModels
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_RMFILESINUSE:
                     {
-                        // The low bits hold Win32 MB_ button flags, whose button set is cast to WPF
-                        // buttons, and the result is returned as the installer reply.
-                        retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
+                        // The low bits hold Win32 MB_ button flags, which Windows Forms' buttons take
+                        // as they are (WPF lacks some), and the result is returned as the installer reply.
+                        retValue = (IDVALUES)WinForms.MessageBox.Show(message,
                                                              LocalizedStrings.Instance["APP_TITLE"],
-                                                             (MessageBoxButton)(messageValue & 0x0F),
-                                                             MessageBoxImage.Question);
+                                                             (WinForms.MessageBoxButtons)(messageValue & 0x0F),
+                                                             WinForms.MessageBoxIcon.Question);
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_TERMINATE:
@@ -382,43 +385,43 @@ namespace Nortalor.Installer.ViewModels
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_SHOWDIALOG:
                     {
-                        retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
+                        retValue = (IDVALUES)WinForms.MessageBox.Show(message,
                                                              LocalizedStrings.Instance["APP_TITLE"],
-                                                             (MessageBoxButton)(messageValue & 0x0F));
+                                                             (WinForms.MessageBoxButtons)(messageValue & 0x0F));
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_USER:
                     {
-                        retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
+                        retValue = (IDVALUES)WinForms.MessageBox.Show(message,
                                                              LocalizedStrings.Instance["APP_TITLE"],
-                                                             MessageBoxButton.OK,
-                                                             (MessageBoxImage)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000040));
+                                                             (WinForms.MessageBoxButtons)(messageValue & 0x0F),
+                                                             (WinForms.MessageBoxIcon)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000040));
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_FATALEXIT:
                     {
-                        retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
+                        retValue = (IDVALUES)WinForms.MessageBox.Show(message,
                                                              LocalizedStrings.Instance["ERROR"],
-                                                             MessageBoxButton.OK,
-                                                             (MessageBoxImage)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000040));
+                                                             (WinForms.MessageBoxButtons)(messageValue & 0x0F),
+                                                             (WinForms.MessageBoxIcon)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000040));
 
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_ERROR:
                     {
-                        retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
+                        retValue = (IDVALUES)WinForms.MessageBox.Show(message,
                                                              LocalizedStrings.Instance["ERROR"],
-                                                             MessageBoxButton.OK,
-                                                             (MessageBoxImage)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000010));
+                                                             (WinForms.MessageBoxButtons)(messageValue & 0x0F),
+                                                             (WinForms.MessageBoxIcon)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000010));
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_WARNING:
                     {
 
-                        retValue = (IDVALUES)MessageBox.Show(Application.Current.MainWindow, message,
+                        retValue = (IDVALUES)WinForms.MessageBox.Show(message,
                                                              LocalizedStrings.Instance["WARNING"],
-                                                             MessageBoxButton.OK,
-                                                             (MessageBoxImage)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000030));
+                                                             (WinForms.MessageBoxButtons)(messageValue & 0x0F),
+                                                             (WinForms.MessageBoxIcon)((messageValue & 0xF0) != 0 ? messageValue & 0xF0 : 0x00000030));
                         break;
                     }
                 case INSTALLMESSAGE.INSTALLMESSAGE_ACTIONSTART:
@@ -572,16 +575,15 @@ namespace Nortalor.Installer.ViewModels
             try
             {
                 // must be launch under administrator rights
-                var vProc = Process.Start(new ProcessStartInfo
+                using var vProc = Process.Start(new ProcessStartInfo
                 {
                     FileName = "dotnet.exe",
                     Arguments = "--list-runtimes",
                     RedirectStandardOutput = true,
                     UseShellExecute = false,
                 });
-                // Waiting before reading can block if the output fills the pipe buffer, since only
-                // standard output is read.
-                vProc.WaitForExit();
+                // Standard output is read before waiting, so a full pipe buffer cannot block the
+                // child; disposing the process closes the pipe when a line matches.
                 string sLine = null;
                 while ((sLine = await vProc.StandardOutput.ReadLineAsync()) != null)
                 {
@@ -590,6 +592,7 @@ namespace Nortalor.Installer.ViewModels
                         return true;
                     };
                 }
+                vProc.WaitForExit();
             }
             catch (Exception)
             {
@@ -602,8 +605,8 @@ namespace Nortalor.Installer.ViewModels
             string sFile = null;
             try
             {
-                HttpClient vhtpClient = new HttpClient();
-                var sTreamToReadFrom = await vhtpClient.GetStreamAsync(sUrl);
+                using HttpClient vhtpClient = new HttpClient();
+                using var sTreamToReadFrom = await vhtpClient.GetStreamAsync(sUrl);
                 // A random name in the temp folder keeps downloads from colliding.
                 sFile = Path.GetTempPath() + Guid.NewGuid().ToString("N") + ".exe";
                 using (FileStream vStreamFile = System.IO.File.OpenWrite(sFile))
@@ -629,6 +632,8 @@ namespace Nortalor.Installer.ViewModels
                 RedirectStandardOutput = true,
                 UseShellExecute = false,
             });
+            // The redirected output is drained, so a child that writes much is not blocked on the pipe.
+            await vProc.StandardOutput.ReadToEndAsync();
             vProc.WaitForExit();
             return vProc.ExitCode;
         }

@@ -72,7 +72,8 @@ namespace Nortalor.Installer.ViewModels {
     }
 
     /// <summary>
-    /// Keys are written unescaped and in dictionary order; a null value becomes JSON null.
+    /// Keys are written unescaped and in dictionary order; numbers are written bare, other values as
+    /// escaped strings, and a null value becomes JSON null.
     /// </summary>
     private static string SerializeObject(Dictionary<string, object> pObject) {
       StringBuilder vBuilder = new StringBuilder();
@@ -89,7 +90,7 @@ namespace Nortalor.Installer.ViewModels {
         TypeCode.Decimal,
         TypeCode.Double,
         TypeCode.Single,
-        }.Contains(Type.GetTypeCode(a.Value.GetType())) ? $@"""{a.Key}"": ""{a.Value.ToString().Replace(@"""", @"\""").Replace("\r\n", "\\n").Replace("\r", "\\n")}""" : $@"""{a.Key}"": {a.Value}" : $@"""{a.Key}"": null")).TrimEnd(','));
+        }.Contains(Type.GetTypeCode(a.Value.GetType())) ? $@"""{a.Key}"": {a.Value}" : $@"""{a.Key}"": ""{a.Value.ToString().Replace(@"\", @"\\").Replace(@"""", @"\""").Replace("\r\n", "\\n").Replace("\r", "\\n")}""" : $@"""{a.Key}"": null")).TrimEnd(','));
       vBuilder.Append("}");
       return vBuilder.ToString();
     }
