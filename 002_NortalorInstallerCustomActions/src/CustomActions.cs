@@ -165,9 +165,10 @@ namespace Nortalor.Installer.CustomActions
                             var nortalorPath = Path.Combine(targetDir, "Nortalor.exe");
                             var lnkPath = GetNortalorShortcutLNK();
                             Shortcut.CreateLink(nortalorPath, CST_APPLOCALDIRECTORAPPNAME, lnkPath);
-                            // Rollback reads this flag to remove only a shortcut this step
-                            // created.
+                            // Rollback reads this flag, or the saved state when it runs on another
+                            // instance, to remove only a shortcut this step created.
                             IsShortcutInstalled = true;
+                            stateSaver[nameof(IsShortcutInstalled)] = true;
                         }
                         catch (Exception)
                         {
@@ -394,9 +395,9 @@ namespace Nortalor.Installer.CustomActions
             try
             {
                 base.Rollback(savedState);
-                // This flag is set by Install on the same object, so the shortcut is removed only
-                // when that run created it.
-                if (IsShortcutInstalled)
+                // This flag is set by Install on the same object, and saved in the state for another
+                // one, so the shortcut is removed only when that run created it.
+                if (IsShortcutInstalled || savedState?[nameof(IsShortcutInstalled)] is true)
                 {
                     DeleteShortcut();
                 }
