@@ -305,7 +305,7 @@ public partial class RegistryEditorForm : UserControl
         if (sFullPath?.StartsWith(@"System32\", StringComparison.OrdinalIgnoreCase) == true)
         {
             sFullPath = sFullPath.Remove(0, "System32\\".Length);
-            sFullPath = Environment.SystemDirectory + sFullPath;
+            sFullPath = Path.Combine(Environment.SystemDirectory, sFullPath);
         }
         if (ParseCommandLine(sFullPath, out string fileName, out string[] arguments))
         {
@@ -743,12 +743,12 @@ public partial class RegistryEditorForm : UserControl
             {
                 // Image files and extensionless paths are loaded as bitmaps. Files without an
                 // extension may still hold an image.
-                if (pszPath.EndsWith(".png")
-                    || pszPath.EndsWith(".bmp")
-                    || pszPath.EndsWith(".jpg")
-                    || pszPath.EndsWith(".jpeg")
-                    || pszPath.EndsWith(".gif")
-                    || pszPath.EndsWith(".ico")
+                if (pszPath.EndsWith(".png", StringComparison.OrdinalIgnoreCase)
+                    || pszPath.EndsWith(".bmp", StringComparison.OrdinalIgnoreCase)
+                    || pszPath.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)
+                    || pszPath.EndsWith(".jpeg", StringComparison.OrdinalIgnoreCase)
+                    || pszPath.EndsWith(".gif", StringComparison.OrdinalIgnoreCase)
+                    || pszPath.EndsWith(".ico", StringComparison.OrdinalIgnoreCase)
                     || string.IsNullOrEmpty(new FileInfo(pszPath).Extension)
                     )
                 {
@@ -756,9 +756,9 @@ public partial class RegistryEditorForm : UserControl
                     {
                         if (Image.FromFile(pszPath) is Bitmap bitmap)
                         {
-                            // The icon is built from the bitmap's HICON, so the bitmap can be
-                            // disposed straight afterwards.
-                            icon = Icon.FromHandle(bitmap.GetHicon());
+                            // The icon is a copy of the bitmap's HICON, which is then destroyed,
+                            // so the bitmap can be disposed straight afterwards.
+                            icon = ShellIcon.TakeIcon(bitmap.GetHicon());
                             bitmap?.Dispose();
                         }
                     }
@@ -771,7 +771,7 @@ public partial class RegistryEditorForm : UserControl
         }
         if (icon == null)
         {
-            if (pszPath.EndsWith(".dll") || pszPath.EndsWith(".exe") || pszPath.EndsWith(".cpl"))
+            if (pszPath.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) || pszPath.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) || pszPath.EndsWith(".cpl", StringComparison.OrdinalIgnoreCase))
             {
                 if (File.Exists(pszPath))
                 {

@@ -146,13 +146,14 @@ public partial class RegistryEditorForm
                 {
                     try
                     {
-                        // On IOException vKeys stays null, and the foreach over it below then
-                        // throws when the node already has children.
+                        // On IOException the subkeys cannot be listed, so the node's children are
+                        // left as they are.
                         vKeys = vReg.GetSubKeyNames();
                     }
                     catch (IOException)
                     {
                         //Whatever! Happens too often
+                        return;
                     }
                     catch (Exception)
                     {
@@ -490,6 +491,7 @@ public partial class RegistryEditorForm
             // The chevron list is rebuilt on each update so the icons follow the current light or
             // dark theme. Index 0 is the right chevron shown when closed, index 1 the down chevron
             // shown while open.
+            ctlBreadcrumb.ImageList?.Dispose();
             ctlBreadcrumb.ImageList = new ImageList { ColorDepth = ColorDepth.Depth32Bit };
             var bIsLightTheme = ThemeUtils.CurrentTheme == ThemeUtils.Theme.Light;
             ctlBreadcrumb.ImageList.Images.Add(bIsLightTheme
@@ -623,8 +625,8 @@ public partial class RegistryEditorForm
         var myListView = (sender as System.Windows.Forms.ListView)!;
         var clickedItem = myListView.GetItemAt(e.X, e.Y);
         // Navigation happens only when the button is released on the same item it was pressed on,
-        // so a press that is dragged off or onto another item does nothing.
-        if (_lastMenuClick == clickedItem)
+        // so a press that is dragged off or onto another item, or made off the items, does nothing.
+        if (clickedItem != null && _lastMenuClick == clickedItem)
         {
             var vClickedItem = myListView.SelectedItems[0].Text;
             var vClickedToolStripBtn = myListView.Parent as ToolStripDropDown;

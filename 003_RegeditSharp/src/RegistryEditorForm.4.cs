@@ -475,6 +475,7 @@ namespace RegeditSharp
                 }
             }
             // preso da initvtv
+            _ContextMenuHistory.ImageList?.Dispose();
             _ContextMenuHistory.ImageList = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(16, 16), TransparentColor = Color.Transparent };
             ConvertPixelsListImageToDPI(_ContextMenuHistory.ImageList);
 
@@ -616,7 +617,9 @@ namespace RegeditSharp
                 int index = e.Item;
                 var oldValueName = ctlListViewValues.Items[index].Tag as string;
 
-                if (oldValueName != e.Label && !string.IsNullOrEmpty(e.Label))
+                // Registry value names are case-insensitive, so a rename that only changes letter
+                // case would write the value and then delete it; it is cancelled as a no-op.
+                if (!string.Equals(oldValueName, e.Label, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(e.Label))
                 {
                     var path = myVirtualTreeView1.SelectedNode.GetFullPath(myVirtualTreeView1);
 
@@ -629,6 +632,9 @@ namespace RegeditSharp
                             object? data = currentKey.GetValue(oldValueName, false);
                             // leggo il tipo di dato //read data type
                             RegistryValueKindEx kind = currentKey.GetValueKind(oldValueName, RegistryValueKindEx.String);
+                            // Another value of the new name would be overwritten and lost.
+                            if (currentKey.GetValueNames().Contains(e.Label, StringComparer.OrdinalIgnoreCase))
+                                throw new InvalidOperationException(string.Format(Strings.RenameValueExists, e.Label));
 
                             currentKey.SetValue(e.Label, data, kind);
                             currentKey.DeleteValue(oldValueName);

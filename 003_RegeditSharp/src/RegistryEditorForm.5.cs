@@ -105,7 +105,7 @@ namespace RegeditSharp
                                         lvi.ImageIndex = monospaced ? 1 : 0;
                                         lvi.Tag = value_name;
                                         lvi.SubItems[1].Text = RegistryItemKey.GetRegKindString(regKind);
-                                        lvi.SubItems[2].Text = RegistryItemKey.GetRegValueForShow(regKind, ovalue);
+                                        lvi.SubItems[2].Text = ovalue == null ? Strings.IDS_VALUENOTSET : RegistryItemKey.GetRegValueForShow(regKind, ovalue);
                                         lvi.SubItems[3].Text = RegistryItemKey.GetRegValueSize(regKind, ovalue).ToString();
                                     }
                                     else

@@ -488,7 +488,7 @@ public partial class RegistryEditorForm : UserControl
         this.ctlListViewValues.ForeColor = System.Drawing.Color.White;
         this.ctlListViewValues.HeaderBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(32)))), ((int)(((byte)(32)))), ((int)(((byte)(32)))));
         this.ctlListViewValues.HeaderForeColor = System.Drawing.Color.White;
-        this.ctlListViewValues.IsCheckWhenDoubleClick = true;
+        this.ctlListViewValues.IsCheckWhenDoubleClick = false;
         this.ctlListViewValues.IsCurrentlyEditing = false;
         this.ctlListViewValues.IsShowFocusRectangle = true;
         this.ctlListViewValues.IsWindowsTheme = true;

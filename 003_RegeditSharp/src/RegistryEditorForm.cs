@@ -615,7 +615,8 @@ namespace RegeditSharp
             if (hbarStars == IntPtr.Zero)
             {
                 // Use fallback from embedded resource
-                string strFile = Path.GetTempFileName() + ".bmp";
+                string strTempFile = Path.GetTempFileName();
+                string strFile = strTempFile + ".bmp";
                 // The embedded resource name follows the same id as the native one, so "Stars33"
                 // pairs with resource 33. When no resource has that name the cast yields null and
                 // Save throws, while the finally block still deletes the temp file.
@@ -628,9 +629,11 @@ namespace RegeditSharp
                 }
                 finally
                 {
-                    // This runs even when Save or the load throws, so no bitmap is left in the
-                    // temp folder, and the exception still propagates to the theme handler.
+                    // This runs even when Save or the load throws, so neither the bitmap nor the
+                    // empty file GetTempFileName made is left in the temp folder, and the exception
+                    // still propagates to the theme handler.
                     File.Delete(strFile);
+                    File.Delete(strTempFile);
                 }
             }
 

@@ -438,6 +438,7 @@ public partial class RegistryForm : UserControl
                 rectBounds.X += nIconWidth + LogicalToDeviceUnits(4);
                 rectBounds.Width -= nIconWidth + LogicalToDeviceUnits(4);
                 icon?.Dispose();
+                icoProgramPath?.Dispose();
             }
             else if (icoProgramPath is not null)
             {

@@ -553,7 +553,7 @@ namespace RegeditSharp
             using (var registryKey = RegistryItemKey.GetRegistryKey(strSelectedPath))
             {
                 if (registryKey == null)
-                    throw new Exception(String.Format(Strings.IDS_EXPFILEERRINVALID, strFileName));
+                    throw new Exception(String.Format(Strings.IDS_EXPFILEERRINVALID, strSelectedPath));
 
                 // RegSaveKey does not overwrite an existing file, so any file of that name is
                 // removed before saving.

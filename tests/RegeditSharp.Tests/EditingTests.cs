@@ -84,7 +84,7 @@ public class EditingTests : UiTest
     public void RenamingAKeyKeepsItsSubtreeAndRenamingAValueKeepsItsData()
     {
         MakeKey(@"Software\EditTests\Rename\Old\Deep", ("Inner", "kept", RegistryValueKind.String));
-        MakeKey(@"Software\EditTests\Rename\Old", ("Before", 7, RegistryValueKind.DWord));
+        MakeKey(@"Software\EditTests\Rename\Old", ("Before", 7, RegistryValueKind.DWord), ("Other", "x", RegistryValueKind.String));
         WithWindow(() =>
         {
             Select(@"Software\EditTests\Rename\Old");
@@ -92,11 +92,16 @@ public class EditingTests : UiTest
             Select(@"Software\EditTests\Rename\New");
             int row = Values.Items.IndexOf(Row("Before"));
             Call(Editor, "ctlListViewValues_AfterLabelEdit", Values, new LabelEditEventArgs(row, "After"));
+            // The name of another value is refused, and neither value changes.
+            var message = AnswerMessage(DialogResult.OK);
+            Call(Editor, "ctlListViewValues_AfterLabelEdit", Values, new LabelEditEventArgs(Values.Items.IndexOf(Row("After")), "Other"));
+            Assert.Contains("Other", message());
         });
         Assert.Null(Key(@"Software\EditTests\Rename\Old"));
         using var renamed = Key(@"Software\EditTests\Rename\New");
         Assert.Equal("kept", renamed.OpenSubKey("Deep").GetValue("Inner"));
         Assert.Equal(7, renamed.GetValue("After"));
+        Assert.Equal("x", renamed.GetValue("Other"));
         Assert.Null(renamed.GetValue("Before"));
     }
 

@@ -14,6 +14,7 @@ public class ImportExportTests : ScratchTest
         using var key = Registry.CurrentUser.CreateSubKey(Branch);
         key.SetValue("", "default data");
         key.SetValue("plain", "text");
+        key.SetValue("command", "\"C:\\app.exe\" \"%1\"");
         key.SetValue("q\"uote back\\slash clé", "say \"hi\" C:\\dir\\ à l'été");
         key.SetValue("expand", @"%HOME%\x", RegistryValueKind.ExpandString);
         key.SetValue("multi", new[] { "a", "b c", "dé" }, RegistryValueKind.MultiString);
@@ -76,7 +77,7 @@ public class ImportExportTests : ScratchTest
     }
 
     [Fact]
-    public void HexRowsContinueAndMinusEntriesDelete()
+    public void HexRowsContinueEscapedNamesReadBackAndMinusEntriesDelete()
     {
         using (var key = Registry.CurrentUser.CreateSubKey(@"Software\ImportExportTests\Rules\Gone"))
             key.SetValue("x", 1);
@@ -87,12 +88,14 @@ public class ImportExportTests : ScratchTest
             "[HKEY_CURRENT_USER\\Software\\ImportExportTests\\Rules]\r\n" +
             "\"hex\"=hex:01,02,\\\r\n  03,04,\\\r\n  05\r\n" +
             "\"big\"=hex(5):00,00,01,00\r\n" +
+            "\"C:\\\\dir\\\\a.exe\"=\"x\"\r\n" +
             "\"old\"=-\r\n\r\n" +
             "[-HKEY_CURRENT_USER\\Software\\ImportExportTests\\Rules\\Gone]\r\n");
 
         using var rules = Registry.CurrentUser.OpenSubKey(@"Software\ImportExportTests\Rules");
         Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, rules.GetValue("hex"));
         Assert.Equal(256, rules.GetValue("big"));
+        Assert.Equal("x", rules.GetValue(@"C:\dir\a.exe"));
         Assert.Null(rules.GetValue("old"));
         Assert.Empty(rules.GetSubKeyNames());
     }

@@ -99,6 +99,24 @@ public class MainWindowTests : UiTest
             Click("MenuFindNext");
             Assert.Contains(Strings.FindNothing, message());
             Assert.Equal("alpha|Text", Found);
+
+            // From the computer, neither way walks the performance data.
+            using (Registry.PerformanceData.CreateSubKey("PerfNeedle")) { }
+            try
+            {
+                TypePath("Computer");
+                message = AnswerMessage(DialogResult.OK);
+                Find("perfneedle", FIND_OPTIONS.FIND_KEYS);
+                Assert.Contains(Strings.FindNothing, message());
+                message = AnswerMessage(DialogResult.OK);
+                Click("MenuFindPrevious");
+                Assert.Contains(Strings.FindNothing, message());
+                Assert.Equal("Computer", SelectedPath);
+            }
+            finally
+            {
+                Registry.PerformanceData.DeleteSubKeyTree("PerfNeedle", false);
+            }
         });
     }
 
@@ -280,8 +298,12 @@ public class MainWindowTests : UiTest
                 PumpUntil(() => message() is not null);
                 Assert.Contains(string.Format(Strings.UpdateAvailable, "99.1.0"), message());
             });
-            using var stream = AutoUpdateService.GetUpdateStreamAsync(AutoUpdateService.GetLastVersionAvailableAsync().Result).Result.Item1;
-            Assert.Equal("newer build", new StreamReader(stream).ReadToEnd());
+            var newer = AutoUpdateService.GetLastVersionAvailableAsync().Result;
+            using (var stream = AutoUpdateService.GetUpdateStreamAsync(newer).Result.Item1)
+                Assert.Equal("newer build", new StreamReader(stream).ReadToEnd());
+            // A build the server no longer has gives no update, not its error page.
+            File.Delete(Path.Combine(folder, "RegeditSharp-99.1.0.exe"));
+            Assert.Null(AutoUpdateService.GetUpdateStreamAsync(newer).Result.Item1);
         }
         finally
         {

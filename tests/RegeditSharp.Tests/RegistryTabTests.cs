@@ -145,9 +145,9 @@ public class RegistryTabTests : UiTest
     }
 
     [Fact]
-    public void RefreshShowsAKeyAddedBehindTheProgramsBack()
+    public void RefreshShowsAKeyAddedOrDeletedBehindTheProgramsBack()
     {
-        MakeKey(@"Software\TabTests\Refresh\First");
+        MakeKey(@"Software\TabTests\Refresh\First\Inner");
         WithWindow(() =>
         {
             TypePath(@"HKEY_CURRENT_USER\Software\TabTests\Refresh");
@@ -155,6 +155,13 @@ public class RegistryTabTests : UiTest
             MakeKey(@"Software\TabTests\Refresh\Second");
             Editor.RefreshAll();
             Assert.Equal(new[] { "first", "second" }, Tree.SelectedNode.GetNodes(Tree).Select(a => a.GetText(Tree).ToLowerInvariant()));
+            // A selected key deleted with its subkeys listed goes from the tree.
+            TypePath(@"HKEY_CURRENT_USER\Software\TabTests\Refresh\First");
+            Tree.SelectedNode.Expand(Tree);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\TabTests\Refresh\First");
+            Editor.RefreshAll();
+            TypePath(@"HKEY_CURRENT_USER\Software\TabTests\Refresh");
+            Assert.Equal(new[] { "second" }, Tree.SelectedNode.GetNodes(Tree).Select(a => a.GetText(Tree).ToLowerInvariant()));
         });
     }
 }

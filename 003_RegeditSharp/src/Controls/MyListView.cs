@@ -385,7 +385,7 @@ public class MyListView : ListView
 		if (ptr->code == -3 && !IsCheckWhenDoubleClick)
 		{
 			result = true;
-			OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, Cursor.Position.X, Cursor.Position.Y, 0));
+			OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, PointToClient(Cursor.Position).X, PointToClient(Cursor.Position).Y, 0));
 		}
 		return result;
 	}
@@ -484,10 +484,12 @@ public class MyListView : ListView
 			case 78:
 				flag = WmNotify(ref m, out overrideResult);
 				break;
-			// 515 is WM_LBUTTONDBLCLK. The double click event is always raised here with the
-			// current cursor position, and the base ListView never sees the message.
+			// 515 is WM_LBUTTONDBLCLK. When double clicks should not toggle checks, the double click
+			// event is raised here with the cursor position in client coordinates, and the base
+			// ListView never sees the message; otherwise the base handles it.
 			case 515:
-				OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, Cursor.Position.X, Cursor.Position.Y, 0));
+				if (IsCheckWhenDoubleClick) break;
+				OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, PointToClient(Cursor.Position).X, PointToClient(Cursor.Position).Y, 0));
 				flag = true;
 				break;
 			case 44:
@@ -573,6 +575,8 @@ public class MyListView : ListView
 		// as true.
 		IsCurrentlyEditing = true;
 		base.OnBeforeLabelEdit(e);
+		// A cancelled edit never reaches AfterLabelEdit, so the flag is cleared here.
+		if (e.CancelEdit) IsCurrentlyEditing = false;
 	}
 
 	protected override void OnAfterLabelEdit(LabelEditEventArgs e)

@@ -60,9 +60,9 @@ namespace RegeditSharp.Controls
 
         public bool SelectAndEnsureVisible(MyVirtualTreeView tv)
         {
-            // Selecting with the first-visible flag as well scrolls the item to the top of the
-            // view.
-            return tv.TreeView_Select(_hitem, (ComCtl32.TVGN)(ComCtl32.TVGN.FIRSTVISIBLE | ComCtl32.TVGN.CARET));
+            // Selecting, then selecting as first visible, scrolls the item to the top of the view;
+            // the two codes are values, not flags, so they cannot be combined in one call.
+            return tv.TreeView_Select(_hitem, ComCtl32.TVGN.CARET) && tv.TreeView_Select(_hitem, ComCtl32.TVGN.FIRSTVISIBLE);
         }
 
         public bool Toggle(MyVirtualTreeView tv)
@@ -332,7 +332,8 @@ namespace RegeditSharp.Controls
 
         public bool IsParentRoot(MyVirtualTreeView tv)
         {
-            return tv.TreeView_GetParent(_hitem) == MyVirtualTreeView.ComCtl32.TVI_ROOT;
+            // A top-level item has no parent item: the control answers a zero handle for it.
+            return tv.TreeView_GetParent(_hitem) == IntPtr.Zero;
         }
 
         /// <summary>
@@ -389,7 +390,7 @@ namespace RegeditSharp.Controls
                     int iBuffSize = 512;
                     byte* ptrStrBuff = stackalloc byte[iBuffSize];
                     IntPtr ptrBuffText = new IntPtr(ptrStrBuff);
-                    if (TryGetItem(tv, MyVirtualTreeView.ComCtl32.TVIF.TEXT, out var pItemGetItemTextOnly, ptrBuffText, iBuffSize))
+                    if (TryGetItem(tv, MyVirtualTreeView.ComCtl32.TVIF.TEXT, out var pItemGetItemTextOnly, ptrBuffText, iBuffSize / sizeof(char)))
                     {
                         // copy shared string return if succeed with windows api 
                         if (pItemGetItemTextOnly.pszText != IntPtr.Zero)

@@ -76,7 +76,7 @@ public class ExportNT4 : IExport, IDisposable
 		if (string.IsNullOrEmpty(pName))
 			strLineHeaderName = @"@=";
 		else
-			strLineHeaderName = $"\"{pName.Replace("\"", "\\\"")}\"=";
+			strLineHeaderName = $"\"{pName.Replace(@"\", @"\\").Replace("\"", "\\\"")}\"=";
 
 		// Start column for the first hex line: header length plus the 6 characters of a type tag
 		// such as "hex(7):", minus one.
@@ -121,7 +121,7 @@ public class ExportNT4 : IExport, IDisposable
 		_Stream.WriteLine(strLineHeaderName);
 	}
 
-	public virtual string WriteNone(string pName, Models.RegistryValueKindEx kind, object pVal, int iCurrentPos) => TYPE_REG_NONE;
+	public virtual string WriteNone(string pName, Models.RegistryValueKindEx kind, object pVal, int iCurrentPos) => TYPE_REG_NONE + WriteBytesInHexa(pVal as byte[], iCurrentPos);
 
 	public virtual string WriteString(string pName, Models.RegistryValueKindEx kind, object pVal, int iCurrentPos)
 	{
@@ -217,7 +217,7 @@ public class ExportNT4 : IExport, IDisposable
 		{
 			bytes = BitConverter.GetBytes((uint)(int)pVal);
 		}
-		return TYPE_REG_DWORD_BE + $"{Convert.ToHexString(bytes)}";
+		return TYPE_REG_DWORD_BE + WriteBytesInHexa(bytes, iCurrentPos);
 	}
 
 	public virtual string WriteQWORD(string pName, Models.RegistryValueKindEx kind, object pVal, int iCurrentPos)

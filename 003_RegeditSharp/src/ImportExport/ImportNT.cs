@@ -305,11 +305,11 @@ namespace RegeditSharp.ImportExport
             var matchValue = regexValue.Match(sLine);
             if (matchValue.Success)
             {
-                // A quoted name has escaped quotes turned back into plain quotes; an empty quoted
-                // name falls back to group 1, which is the quoted text itself.
+                // A quoted name has its escapes (\" and \\) turned back into plain characters; an
+                // empty quoted name falls back to group 1, which is the quoted text itself.
                 sCurrentValue = matchValue.Groups[2].Value.Length > 0 ? matchValue.Groups[2].Value.ToCharArray()
                     .AsSpan().Trim()
-                    .ReplaceString("\\\"".AsSpan(), "\"".AsSpan()).ToString() : matchValue.Groups[1].Value;
+                    .EscapeString().ToString() : matchValue.Groups[1].Value;
                 sCurrentData = matchValue.Groups[3].Value.Trim();
                 // Data that is exactly "-" means the value is to be deleted.
                 bIsRemoveValue = sCurrentData == "-";
@@ -411,8 +411,8 @@ namespace RegeditSharp.ImportExport
                                 // Moves keys under DestinationPath: the first key read is the root
                                 // that gets replaced. For example, with a first key of HKEY_A\X
                                 // and a destination of HKEY_B\Y, HKEY_A\X\Z becomes HKEY_B\Y\Z.
-                                // Later keys must start with that first key.
-                                if (!string.IsNullOrEmpty(DestinationPath))
+                                // A later key that is not that first key or under it keeps its path.
+                                if (!string.IsNullOrEmpty(DestinationPath) && (sCurrentKey + "\\").StartsWith(sInitialCurrentKey + "\\", StringComparison.OrdinalIgnoreCase))
                                 {
                                     sCurrentKey = DestinationPath + sCurrentKey![sInitialCurrentKey!.Length..];
                                 }
@@ -500,7 +500,8 @@ namespace RegeditSharp.ImportExport
 
         string GetString(Span<char> vSpan, out RegistryValueKindEx outKind)
         {
-            var retour = vSpan.Trim('"').EscapeString().ToString();
+            // Only the opening and closing quotes go, so an escaped quote that ends the text stays.
+            var retour = ((ReadOnlySpan<char>)vSpan.Slice(1, Math.Max(0, vSpan.Length - 2))).EscapeString().ToString();
             outKind = RegistryValueKindEx.String;
             return retour;
         }

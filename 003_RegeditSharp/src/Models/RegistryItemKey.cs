@@ -786,8 +786,9 @@ namespace RegeditSharp.Models
                     psRegKeyPath = enumer.Current.Entry;
                 }
                 var bufferRemains = enumer.Remains.Entry;
-                // The root key is disposed when this block ends, so when no remainder is given the
-                // returned key is the root instance being disposed here.
+                // Disposing the root when this block ends leaves a hive open (a local one is a
+                // system key, a remote one a forced root), so when no remainder is given the
+                // returned root stays usable.
                 using (var rk = GetRootRegistryKey(psRegKeyPath, psComputerName))
                 {
                     // With no explicit permission and rights, subkeys are opened read-only with
@@ -1185,9 +1186,8 @@ namespace RegeditSharp.Models
                     else if (pValue is int or uint)
                     {
                         // An unboxed int is reinterpreted as unsigned, so -1 shows as "0xffffffff
-                        // (4294967295)". A boxed uint matches the pattern but fails this (int)
-                        // cast.
-                        var pi32 = (uint)(int)pValue;
+                        // (4294967295)".
+                        var pi32 = pValue is uint u32 ? u32 : (uint)(int)pValue;
                         retVal = $"0x{pi32.ToString("x8")} ({pi32})";
                     }
                     else
@@ -1206,7 +1206,7 @@ namespace RegeditSharp.Models
                     }
                     else if (pValue is int or uint)
                     {
-                        var pi32 = (uint)(int)pValue;
+                        var pi32 = pValue is uint u32 ? u32 : (uint)(int)pValue;
                         retVal = $"0x{pi32.ToString("x8")} ({pi32})";
                     }
                     else
@@ -1218,7 +1218,7 @@ namespace RegeditSharp.Models
                 case RegistryValueKindEx.QWord:
                     if (pValue is long or ulong)
                     {
-                        var qword = (ulong)(long)pValue;
+                        var qword = pValue is ulong u64 ? u64 : (ulong)(long)pValue;
                         // Format x8 is a minimum width, so values above 32 bits still print all
                         // their hex digits.
                         retVal = $"0x{qword.ToString("x8")} ({qword})";

@@ -293,9 +293,13 @@ public class RegistryKeyEx : IDisposable
     /// </summary>
     private static readonly bool s_IsKeyOneInstance = Type.GetType("Mono.Runtime") is not null;
 
+    /// <summary>
+    /// A hive marked as a forced root stays open: a remote one is shared through
+    /// RegistryItemKey's cache, and callers that dispose what they were given must not close it.
+    /// </summary>
     public void Dispose()
     {
-        if (!_IsShared && !s_IsKeyOneInstance)
+        if (!_IsShared && !IsForcedRootValue && !s_IsKeyOneInstance)
         {
             _Key?.Dispose();
         }

@@ -35,7 +35,7 @@ public class AutoUpdateService
                 using (HttpClient vHttpClient = new HttpClient(vHttpClientHandler))
                 {
                     List<OneAutoUpdate> vResp = await vHttpClient.GetFromJsonAsync<List<OneAutoUpdate>>(AddVersionToUrl(URL_DEF));
-                    vRet = vResp?.Where(a=> a.Enabled)?.Where(a => (IsCurrentAppInstanceIsMSI && !string.IsNullOrEmpty(a.Installer)) || !string.IsNullOrEmpty(a.FileName))?.OrderByDescending(a => new Version(a.Version))?.FirstOrDefault();
+                    vRet = vResp?.Where(a=> a.Enabled)?.Where(a => IsCurrentAppInstanceIsMSI ? !string.IsNullOrEmpty(a.Installer) : !string.IsNullOrEmpty(a.FileName))?.OrderByDescending(a => new Version(a.Version))?.FirstOrDefault();
                 }
             }
         }
@@ -87,6 +87,8 @@ public class AutoUpdateService
                 {
                     string lUpdateFile = IsCurrentAppInstanceIsMSI ? pOneAutoUpdate.Installer : pOneAutoUpdate.FileName;
                     HttpResponseMessage resp = await vHttpClient.GetAsync(AddVersionToUrl(URL_BASE + "download.php?file=" + WebUtility.UrlEncode(lUpdateFile)), HttpCompletionOption.ResponseHeadersRead);
+                    // An error status carries an error page, not the update: no stream is handed back.
+                    resp.EnsureSuccessStatusCode();
                     vRet = await resp.Content.ReadAsStreamAsync();
                     lRet = resp?.Content?.Headers?.ContentLength ?? -1;
                 }

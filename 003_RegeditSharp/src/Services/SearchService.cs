@@ -84,7 +84,7 @@ namespace RegeditSharp.Services
 
             // The tree walk runs inside the wait form. A benchmark run calls it directly with no
             // modal dialog.
-            FindWaitForm ctlFindWaitForm = new FindWaitForm(vReg, bIsRoot, pFindQuery);
+            using FindWaitForm ctlFindWaitForm = new FindWaitForm(vReg, bIsRoot, pFindQuery);
             if (!pFindQuery.IsForBenchamrk)
             {
                 ctlFindWaitForm.ShowDialog(pRegistryForm);
@@ -244,6 +244,12 @@ namespace RegeditSharp.Services
         {
             FindResult vRet = null;
 
+            // Performance-data keys are never walked, as in the forward search.
+            if (vReg?.IsPerformanceData == true)
+            {
+                return vRet;
+            }
+
             KeyNameDate[] vAllsSubKeyPlusDate = null;
             var vMySortDate = _MyKeyNameDateComparerReverse;
             if (pbIsFromRootSearch)
@@ -302,6 +308,14 @@ namespace RegeditSharp.Services
                         else
                         {
                             vReg2 = RegistryItemKey.GetRegistryKey(oSubKey.KeyName);
+                        }
+
+                        // Performance-data keys are not walked, as in the forward search; the name
+                        // is still tested below.
+                        if (vReg2?.IsPerformanceData == true)
+                        {
+                            vReg2.Dispose();
+                            vReg2 = null;
                         }
                         //retry children
                         if (vReg2?.SubKeyCount > 0)

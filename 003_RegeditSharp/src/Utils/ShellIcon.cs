@@ -97,7 +97,7 @@ public class ShellIcon
     /// <summary>
     /// A managed copy of a native icon, which is then destroyed.
     /// </summary>
-    private static Icon? TakeIcon(IntPtr hIcon)
+    internal static Icon? TakeIcon(IntPtr hIcon)
     {
         if (hIcon == IntPtr.Zero) return null;
         var icon = (Icon)Icon.FromHandle(hIcon).Clone();
